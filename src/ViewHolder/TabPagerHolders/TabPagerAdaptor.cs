@@ -1,0 +1,107 @@
+using System;
+
+using Android.OS;
+
+using AndroidX.Fragment.App;
+using AndroidX.Lifecycle;
+using AndroidX.ViewPager2.Adapter;
+
+using WELTEVIA.APP.Activity;
+
+using Java.Lang;
+
+namespace WELTEVIA.APP.ViewHolder.TabPagerHolders
+{
+    /// <summary>
+    /// Fixed five-page source for ViewPager2. The order of the pages here must match the order of
+    /// the titles in GetPageTitleFormatted.
+    /// </summary>
+    public class TabPagerAdaptor : FragmentStateAdapter
+    {
+         MarketWatchFragment objMarketFrg;
+         OrderBookFragment objOrderBookFrg;
+         TradeBookFragment objTradeBookFrg;
+         NetPositionFragment objNetPositionFrg;
+
+         SurveillanceFragment objSurveillanceFrg;
+
+        /// <summary>
+        /// All five fragments are created up front. The same instance is returned every time its
+        /// position is requested.
+        /// </summary>
+        public TabPagerAdaptor(FragmentManager frg, Lifecycle lf) : base(frg,lf)
+        {
+            objMarketFrg = new MarketWatchFragment();
+               objOrderBookFrg = new OrderBookFragment(); 
+               objTradeBookFrg = new TradeBookFragment();
+               objNetPositionFrg = new NetPositionFragment();
+
+            objSurveillanceFrg = new SurveillanceFragment();
+        }
+
+        /// <summary>
+        /// Page count reported through Count and ItemCount. Positions 0 to 4 map to the cases
+        /// below, so changing it needs matching cases in both switches.
+        /// </summary>
+        public static int int_items = 5;
+
+
+        public ICharSequence GetPageTitleFormatted(int position)
+        {
+            // Any position outside 0 to 4 gets the first page's title.
+            ICharSequence title = new Java.Lang.String("M");
+            switch (position)
+            {
+                case 0:
+                    title = new Java.Lang.String("M");
+                    break;
+                case 1:
+                    title = new Java.Lang.String("O");
+                    break;
+                case 2:
+                    title = new Java.Lang.String("T");
+                    break;
+                case 3:
+                    title = new Java.Lang.String("N");
+                    break;
+                case 4:
+                    title = new Java.Lang.String("S");
+                    break;
+            }
+            return title;
+        }
+
+        public AndroidX.Fragment.App.Fragment GetItem(int position)
+        {
+            switch (position)
+            {
+                case 0:
+                    return objMarketFrg;
+                case 1:
+                    return objOrderBookFrg;
+                case 2:
+                    return objTradeBookFrg;
+
+                case 3:
+                    return objNetPositionFrg;
+                case 4:
+                    return objSurveillanceFrg;
+            }
+            // Reached only for a position outside 0 to 4.
+            return null;
+        }
+        public override AndroidX.Fragment.App.Fragment CreateFragment(int p0)
+        {
+            return GetItem(p0);
+        }
+
+        public int Count
+        {
+            get { return int_items; }
+        }
+
+        public override int ItemCount => Count;
+
+
+    }
+}
