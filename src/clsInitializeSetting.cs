@@ -8,7 +8,7 @@ namespace WELTEVIA.APP
 {
     class clsInitializeSetting
     {
-        public static void IntializeSetting(clsDownload objDownload, Activity act)
+        public static void IntializeSetting(clsDownload objDownload, Android.App.Activity act)
         {
             try
             {

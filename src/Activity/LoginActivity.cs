@@ -52,6 +52,7 @@ namespace WELTEVIA.APP.Activity
         BackInvokeCallback callBack13;
         protected override void OnDestroy()
         {
+            objTcpSocket.OnSocketDataArrival -= objTcpSocket_OnSocketDataArrival;
             if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
             {
                 callBack13?.UnRegister();

@@ -17,7 +17,7 @@ using Android.Net;
 using WELTEVIAGlobalObject;
 using static WELTEVIA.APP.Classes.clsEventObjects;
 using WELTEVIAStruct;
-using WELTEVIAStruct.StructureDataType;
+using static WELTEVIAStruct.StructureDataType;
 using System.Threading;
 using Android.Widget;
 using Android.Media;
@@ -71,6 +71,52 @@ namespace WELTEVIA.APP.Activity
             base.OnRestoreInstanceState(savedInstanceState, persistentState);
         }
         WELTEVIATabFragment objTabFragment = new WELTEVIATabFragment();
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            try
+            {
+                SetContentView(Resource.Layout.activity_mdi);
+                SetSupportActionBar(FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar));
+                clsStatic.contextMDIActivity = this;
+                drawerLayout = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
+                lblMarketStatus = FindViewById<TextView>(Resource.Id.lblMarketStatus);
+                NavigationView navigationView = FindViewById<NavigationView>(Resource.Id.nav_view);
+                navigationView.NavigationItemSelected += NavigationView_NavigationItemSelected;
+                navigationView.Menu.FindItem(Resource.Id.nav_news).SetVisible(clsStatic.IsNewsVisible);
+                SetMarketStatus(false);
+                SupportFragmentManager.BeginTransaction().Replace(Resource.Id.mdi_container, objTabFragment).Commit();
+                objEvent.OnSocketDataArrival += ObjEvents_OnSocketDataArrival;
+                objEvent.OnReadPoint += ObjEvent_OnReadPoint;
+                objEvent.OnOrderPlaced += ObjEvent_OnOrderPlaced;
+                objEvent.OnEnableApplication += ObjEvents_OnEnableApplication;
+                objEvent.OnDisableApplication += ObjEvents_OnDisableApplication;
+                objEvent.OnFinishChildActivity += ObjEvent_OnFinishChildActivity;
+            }
+            catch (Exception ex)
+            {
+                WELTEVIAGlobalObject.clsErrorWrite.WriteLogFiles(ex);
+            }
+        }
+        protected override void OnDestroy()
+        {
+            DetachEvents();
+            base.OnDestroy();
+        }
+        private void DetachEvents()
+        {
+            objEvent.OnSocketDataArrival -= ObjEvents_OnSocketDataArrival;
+            objEvent.OnReadPoint -= ObjEvent_OnReadPoint;
+            objEvent.OnOrderPlaced -= ObjEvent_OnOrderPlaced;
+            objEvent.OnEnableApplication -= ObjEvents_OnEnableApplication;
+            objEvent.OnDisableApplication -= ObjEvents_OnDisableApplication;
+            objEvent.OnFinishChildActivity -= ObjEvent_OnFinishChildActivity;
+        }
+        private void ObjEvent_OnFinishChildActivity()
+        {
+            DetachEvents();
+            clsStatic.mHandler.Post(Finish);
+        }
         protected override void OnResume()
         {
             SupportActionBar.SetTitle(WELTEVIA.APP.Classes.clsStatic.iActionBarTitle);            
@@ -602,7 +648,7 @@ namespace WELTEVIA.APP.Activity
             }
         }
 
-        private void SendTradeAlert(AlertType at, bool value)
+        public void SendTradeAlert(AlertType at, bool value)
         {
             WELTEVIAStruct.StructureDataType.TradingAlertNotificationClient objSend = new TradingAlertNotificationClient();
             objSend.structMessageHeader.shMessageCode = 144;

@@ -4,7 +4,6 @@ using Android.Runtime;
 using AndroidX.AppCompat.App;
 using Android.OS;
 using Android.Util;
-using WELTEVIA.APP.Adapter;
 using WELTEVIA.APP.Classes;
 using WELTEVIACommonLIB;
 using WELTEVIACommonLIB.Network;

@@ -286,6 +286,9 @@ namespace WELTEVIA.APP.Activity
                 case Resource.Id.mnu_alldays:
                     FilterOrder(false,false);
                     break;
+                case Resource.Id.mnu_save:
+                    SaveNetPosition();
+                    break;
             }
             return true;
         }

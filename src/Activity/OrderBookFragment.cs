@@ -704,7 +704,7 @@ namespace WELTEVIA.APP.Activity
             }
         }
 
-        public void GetTextViewByColIndex(OrderBookViewHolder viewHolder, string colName, string val, bool isHeader)
+        public void GetTextViewByColIndex(OrderBookViewHolder viewHolder, string colName, string val, bool isHeader = false)
         {
             clsGridClumnHolder prop = null;
             try

@@ -60,6 +60,14 @@ namespace WELTEVIA.APP.Classes
             {
                 ((ExplorerActivity)activity).OnBackPressed1();
             }
+            else if (activity is AboutUsActivity)
+                activity.Finish();
+            else if (activity is SettingsActivity)
+                ((SettingsActivity)activity).OnBackPressed1();
+            else if (activity is NewsActivity)
+                ((NewsActivity)activity).OnBackPressed1();
+            else if (activity is SplashActivity)
+                ((SplashActivity)activity).OnBackPressed1();
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace WELTEVIA.APP.Classes
 
         public override void HandleOnBackPressed()
         {
-            // Only these four activity types respond; on any other activity the back press is
+            // Only these activity types respond; on any other activity the back press is
             // consumed and nothing happens.
             if (activity is WebSiteActivity)
             {
@@ -37,6 +37,14 @@ namespace WELTEVIA.APP.Classes
             {
                 ((ExplorerActivity)activity).OnBackPressed1();
             }
+            else if (activity is AboutUsActivity)
+                activity.Finish();
+            else if (activity is SettingsActivity)
+                ((SettingsActivity)activity).OnBackPressed1();
+            else if (activity is NewsActivity)
+                ((NewsActivity)activity).OnBackPressed1();
+            else if (activity is SplashActivity)
+                ((SplashActivity)activity).OnBackPressed1();
         }
     }
 }

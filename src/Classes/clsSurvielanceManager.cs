@@ -28,6 +28,7 @@ namespace WELTEVIA.APP.Classes
                 // 2090.
                 clsStatic.lstSurveillance[0].MTMLimit = clsNetPositionManager.PriceFormat((clsStatic.lstSurveillance[0].MarginLimit * Convert.ToDouble(clsStatic.objLogonResponseClient.fMTMLimit)) / 100.0);
                 clsStatic.lstSurveillance[0].Name = clsStatic.objLogonResponseClient.sName;
+                clsEventObjects.objEvent.RaiseUpdateSurvellance();
                 
             }
             catch (Exception ex)

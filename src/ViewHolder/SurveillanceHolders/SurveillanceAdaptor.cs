@@ -14,6 +14,7 @@ using Android.Widget;
 
 using WELTEVIA.APP.Activity;
 using WELTEVIA.APP.Classes;
+using WELTEVIA.APP.DataHolder;
 using WELTEVIACommonLIB.DataHolder;
 
 namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders

@@ -1,0 +1,7 @@
+namespace WELTEVIA.APP.Classes
+{
+    public static class clsEventObjects
+    {
+        public static clsEvents objEvent;
+    }
+}
