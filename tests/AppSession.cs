@@ -5,6 +5,8 @@ using System.Threading;
 using Android.App;
 using BackEnd;
 using WELTEVIA.APP.Activity;
+using WELTEVIA.APP.Classes;
+using WELTEVIAGlobalObject;
 using Xunit;
 
 namespace WELTEVIA.Tests
@@ -70,8 +72,19 @@ namespace WELTEVIA.Tests
             WaitForActivity<MDIActivity>(30000);
         }
 
+        /// <summary>
+        /// The app keeps its session in statics and background threads, which a real process end would take with it:
+        /// stop them and empty the stores, so the next session starts as a new process would.
+        /// </summary>
         public void Dispose()
         {
+            clsStatic.contextMainActivity?.CancelKeepAliveTimer();
+            clsLIBGlobalVar.CurLoginStateVar = (byte)clsLIBGlobalVar.LoginState.Logout;
+            clsLIBGlobalVar.objTcpSocket?.DisconnectClient(clsLIBGlobalVar.objTcpState);
+            clsStatic.cDictOrderBook.Clear();
+            clsStatic.cDictTradeBook.Clear();
+            clsSymbolRegistration.ClearAll();
+            clsStatic.isTradingSwitchON = false;
             AppHost.Stop();
             if (bOwnsServer)
                 ServerHost.Stop();

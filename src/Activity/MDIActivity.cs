@@ -1191,6 +1191,7 @@ namespace WELTEVIA.APP.Activity
             WELTEVIA.APP.Classes.clsNetPositionManager.LiveRateNetPosition(sSymbol, clsStatic.cDictNetPositionAll, true);
             WELTEVIA.APP.Classes.clsNetPositionManager.LiveRateNetPosition(sSymbol, clsStatic.cDictNetPositionToday, false);
             WELTEVIA.APP.Classes.clsNetPositionManager.LiveRateNetPosition(sSymbol, clsStatic.cDictNetPositionPrev, false);
+            clsStatic.mHandler.Post(new Java.Lang.Runnable(() => clsEventObjects.objEvent.RaiseOnNetPositionChanged(sSymbol)));
         }
 
         private void ObjEvents_OnEnableApplication()
@@ -1556,6 +1557,7 @@ namespace WELTEVIA.APP.Activity
                         if (Convert.ToInt16(strUserString) == 1)
                         {
                             clsStatic.sPassword = newPasswordStr;
+                            clsCommon.SaveCredential();
                             Toast.MakeText(this, "Password successfully changed.", ToastLength.Long).Show();
                         }
                         else

@@ -356,7 +356,7 @@ namespace BackEnd
             };
             if (reason == 0)
             {
-                u.AccessKey = res.sAccessKey = Guid.NewGuid().ToString("N");
+                u.AccessKey = res.sAccessKey = Key(u, res.iLoginTime);
                 res.sName = u.Name;
                 res.bIsResetPassword = u.ResetPassword;
                 res.fMTMLimit = u.MTMLimit;
@@ -400,7 +400,7 @@ namespace BackEnd
         static void Relogon(Client c, ReLogonRequestClient req)
         {
             UserData u = Data.User(req.iUserID);
-            if (u == null || u.AccessKey == null || u.AccessKey != req.sAccessKey)
+            if (u == null || req.sAccessKey != Key(u, req.iLoginTime) || (u.AccessKey ?? req.sAccessKey) != req.sAccessKey)
             {
                 c.Send(Header(SendMessageType.Dual_Login), "user " + req.iUserID + " access key no longer valid");
                 return;
@@ -410,12 +410,15 @@ namespace BackEnd
                 other.User = null;
                 other.Tcp.Close();
             }
+            u.AccessKey = req.sAccessKey;
             c.User = u;
             c.Symbols.Clear();
             c.Send(Header(SendMessageType.Reconnect_Logon), "user " + u.UserID + " reconnected");
             SendChanges(c, req.iOrderUpdateTime);
             PushPositions(u);
         }
+
+        static string Key(UserData u, uint loginTime) => Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData(Encoding.UTF8.GetBytes("stand-in session"), Encoding.UTF8.GetBytes(u.UserID + ":" + loginTime)), 0, 16).ToLowerInvariant();
 
         static void SendChanges(Client c, uint since)
         {

@@ -64,6 +64,7 @@ namespace Android.App
             Usable(v, idName);
             v.RequestFocus();
             v.Text = text;
+            v.Error = null;
         });
 
         public static void Check(string idName, int? row = null) => Act(() =>

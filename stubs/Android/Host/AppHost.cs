@@ -52,7 +52,7 @@ namespace Android.App
             Stop();
             DataDir = Path.GetFullPath(dataDir);
             FilesDir = Path.Combine(DataDir, "files");
-            ExternalStorageDir = Path.Combine(DataDir, "sdcard");
+            ExternalStorageDir = Path.Combine(DataDir, "storage", "emulated", "0");
             Directory.CreateDirectory(FilesDir);
             Directory.CreateDirectory(ExternalStorageDir);
             Offline = offline;
@@ -295,6 +295,8 @@ namespace Android.App
                 if (a.State != 5 && a.State != 1)
                     Step(a, 5, 5);
                 Step(a, -1, 6);
+                lock (sync)
+                    dialogs.RemoveAll(d => d.Context == a);
                 if (Activities.Count == 0)
                     Kill();
             });
