@@ -28,9 +28,6 @@ namespace WELTEVIA.Tests
                     lstShown.Add(AppHost.Screen());
             };
             clsEventObjects.objEvent.OnBroadCastReceived += (clsLiveRateHolder r) => iTicks++;
-            AppHost.Menu("action_addsymbol");
-            AppHost.Pick(0);
-            AppHost.Button("positive");
             AppSession.WaitFor(() => iTicks > 0, "ticks after login");
             AppHost.Shown += onShown;
             try

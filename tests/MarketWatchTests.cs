@@ -42,7 +42,6 @@ namespace WELTEVIA.Tests
         public static void LoginAndTradeGold()
         {
             AppSession.Login();
-            AddSymbols(0);
             AppHost.Check("swTradingSwitch");
             AppSession.WaitForText("btnAsk=");
         }
@@ -68,8 +67,8 @@ namespace WELTEVIA.Tests
         {
             using var app = OrderUi.NewApp();
             AppSession.Login();
-            OrderUi.AddSymbols(0, 3);
-            Assert.Equal(new[] { "GOLD", "SILVER" }, OrderUi.Cells("MarketWatchList", "txtSymbol"));
+            OrderUi.AddSymbols(1);
+            Assert.Equal(new[] { "GOLD", "SILVER", "GOLDM" }, OrderUi.Cells("MarketWatchList", "txtSymbol"));
             AppSession.WaitFor(() => OrderUi.Cells("MarketWatchList", "txtBid").All(b => b != "0"), "first ticks");
             string sTime = OrderUi.Cells("MarketWatchList", "txtTime")[0];
             AppSession.WaitFor(() => OrderUi.Cells("MarketWatchList", "txtTime")[0] != sTime, "a later tick");
@@ -84,10 +83,9 @@ namespace WELTEVIA.Tests
             {
                 sDir = app.DataDir;
                 AppSession.Login();
-                OrderUi.AddSymbols(0, 1, 3);
+                OrderUi.AddSymbols(1);
                 AppHost.Menu("action_trademove");
-                AppHost.Tap("listMovingSymbols", 2);
-                AppHost.Tap("btnMoveUp");
+                AppHost.Tap("listMovingSymbols", 1);
                 AppHost.Tap("btnMoveUp");
                 AppHost.Tap("btnMoveOk");
                 AppSession.WaitFor(() => OrderUi.Cells("MarketWatchList", "txtSymbol").SequenceEqual(new[] { "SILVER", "GOLD", "GOLDM" }), "SILVER moved to the top");

@@ -15,19 +15,13 @@ namespace WELTEVIA.Tests
 {
     public class PositionTests
     {
-        static void AddGold()
-        {
-            AppHost.Menu("action_addsymbol");
-            AppHost.Pick(0);
-            AppHost.Button("positive");
-            AppSession.WaitForText("txtSymbol=\"GOLD\"");
-        }
+        static void WaitForGold() => AppSession.WaitForText("txtSymbol=\"GOLD\"");
 
         internal static void MarketBuy(bool confirm = true)
         {
-            if (!AppSession.Screen.Contains("txtSymbol=\"GOLD\""))
+            if (!AppSession.Screen.Contains("btnAsk="))
             {
-                AddGold();
+                WaitForGold();
                 AppHost.Check("swTradingSwitch");
             }
             int iTrades = clsStatic.cDictTradeBook.Count;
@@ -116,7 +110,7 @@ namespace WELTEVIA.Tests
             using var app = new AppSession();
             AppSession.Login();
             double balance = double.Parse(ServerHost.Execute("users").Split('\n').First(l => l.StartsWith("1001 ")).Split("balance=")[1].Split(' ')[0]);
-            AddGold();
+            WaitForGold();
             AppHost.Tap("tabs", 4);
             double mtm = 0, last = double.NaN;
             Func<bool> byRule = () =>
