@@ -12,18 +12,6 @@ namespace WELTEVIA.Tests
 {
     internal static class OrderUi
     {
-        public static AppSession NewApp(string dataDir = null)
-        {
-            clsStatic.contextMainActivity?.CancelKeepAliveTimer();
-            clsLIBGlobalVar.CurLoginStateVar = (byte)clsLIBGlobalVar.LoginState.Logout;
-            clsLIBGlobalVar.objTcpSocket?.DisconnectClient(clsLIBGlobalVar.objTcpState);
-            clsStatic.cDictOrderBook.Clear();
-            clsStatic.cDictTradeBook.Clear();
-            clsSymbolRegistration.ClearAll();
-            clsStatic.isTradingSwitchON = false;
-            return new AppSession(dataDir: dataDir);
-        }
-
         public static string[] Cells(string list, string cell) => AppHost.Run(() =>
         {
             var l = (AdapterView)AppHost.FindView(list);
@@ -65,7 +53,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void AddedSymbolGetsRowAndLiveTicks()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             AppSession.Login();
             OrderUi.AddSymbols(1);
             Assert.Equal(new[] { "GOLD", "SILVER", "GOLDM" }, OrderUi.Cells("MarketWatchList", "txtSymbol"));
@@ -79,7 +67,7 @@ namespace WELTEVIA.Tests
         public void MovedSymbolsKeepTheirOrderAfterSaveAndRestart()
         {
             string sDir;
-            using (var app = OrderUi.NewApp())
+            using (var app = new AppSession())
             {
                 sDir = app.DataDir;
                 AppSession.Login();
@@ -93,7 +81,7 @@ namespace WELTEVIA.Tests
                 AppSession.WaitForText("Information successfully saved.");
                 AppHost.Button("positive");
             }
-            using var app2 = OrderUi.NewApp(sDir);
+            using var app2 = new AppSession(dataDir: sDir);
             AppSession.Login();
             Assert.Equal(new[] { "SILVER", "GOLD", "GOLDM" }, OrderUi.Cells("MarketWatchList", "txtSymbol"));
             AppSession.WaitFor(() => OrderUi.Cells("MarketWatchList", "txtBid").All(b => b != "0"), "ticks after the restart");
@@ -102,7 +90,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void SymbolInfoShowsLotAndBrokerage()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             AppSession.Login();
             AppHost.Menu("action_symbolinfo");
             AppHost.Tap("txtInfoSymbol");
@@ -118,7 +106,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void MarketBuyFromAskEndsInTradeBookUntilServerDeletesIt()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             OrderUi.LoginAndTradeGold();
             AppHost.Tap("btnAsk", 0);
             AppSession.WaitForText("\"Buy GOLD\"");
@@ -139,7 +127,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void ModifiedPendingLimitShowsNewPrice()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             OrderUi.LoginAndTradeGold();
             OrderUi.PlaceLimit("60000");
             AppHost.Tap("tabs", 1);
@@ -160,7 +148,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void OrderFormRefusesQuantityOverMaxLotAndPriceOffStep()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             OrderUi.LoginAndTradeGold();
             AppHost.Tap("btnAsk", 0);
             AppHost.Type("txtOrderQty", "11");
@@ -179,7 +167,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void LotValueAndBrokerageByClientType()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             AppSession.Login();
             Assert.Equal(14400000, clsNetPositionManager.CalculateLotValue(2, 72000, clsNetPositionManager.GetLotDescriptionBySymbol("GOLD")));
             Assert.Equal(2550000, clsNetPositionManager.CalculateLotValue(1, 85000, clsNetPositionManager.GetLotDescriptionBySymbol("SILVER")));

@@ -14,7 +14,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void CancelledLimitLeavesOnlyThePendingOneUnderPendingFilter()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             OrderUi.LoginAndTradeGold();
             OrderUi.PlaceLimit("60000");
             OrderUi.PlaceLimit("60001");
@@ -34,7 +34,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void CancelAllCancelsEveryPendingOrder()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             OrderUi.LoginAndTradeGold();
             OrderUi.PlaceLimit("60000");
             OrderUi.PlaceLimit("60001");
@@ -51,7 +51,7 @@ namespace WELTEVIA.Tests
         public void HiddenColumnStaysHiddenAfterSaveAndRestart()
         {
             string sDir;
-            using (var app = OrderUi.NewApp())
+            using (var app = new AppSession())
             {
                 sDir = app.DataDir;
                 AppSession.Login();
@@ -64,7 +64,7 @@ namespace WELTEVIA.Tests
                 AppSession.WaitForText("Information successfully saved.");
                 AppHost.Button("positive");
             }
-            using var app2 = OrderUi.NewApp(sDir);
+            using var app2 = new AppSession(dataDir: sDir);
             AppSession.Login();
             AppHost.Tap("tabs", 1);
             AppSession.WaitForText("TextView \"Reason\"");
@@ -74,7 +74,7 @@ namespace WELTEVIA.Tests
         [Fact]
         public void RowsNewestFirstColouredAndFilteredByStatus()
         {
-            using var app = OrderUi.NewApp();
+            using var app = new AppSession();
             AppSession.Login();
             AppHost.Tap("tabs", 1);
             var arrRows = new (string Status, string Side, string Time, int Colour)[]
