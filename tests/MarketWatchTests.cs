@@ -122,6 +122,7 @@ namespace WELTEVIA.Tests
             Assert.StartsWith("deleted order " + sOrderNo, ServerHost.Execute("trade delete " + sOrderNo));
             AppSession.WaitFor(() => OrderUi.Cells("lstViewRows", "txtBhav1").Length == 0, "the trade to go");
             Assert.Empty(clsStatic.cDictOrderBook);
+            AppSession.WaitFor(() => clsStatic.cDictNetPositionToday.TryGetValue("GOLD", out var p) && p.BuyQty == 0 && p.BuyValue == 0, "GOLD's Today position to empty");
         }
 
         [Fact]

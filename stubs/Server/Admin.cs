@@ -173,7 +173,10 @@ namespace BackEnd
             if (t == null)
                 return "no trade for order " + orderNo;
             if (delete)
+            {
                 Trading.Orders.Remove(t);
+                Trading.Deleted.Add(t);
+            }
             else
             {
                 t.Qty = int.Parse(arr[3]);

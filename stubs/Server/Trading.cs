@@ -68,6 +68,7 @@ namespace BackEnd
     {
         internal static readonly List<Client> Clients = new List<Client>();
         internal static readonly List<Order> Orders = new List<Order>();
+        internal static readonly List<Order> Deleted = new List<Order>();
         static TcpListener objListener;
         static Thread thAccept, thTicker;
         static volatile bool bRunning;
@@ -82,6 +83,7 @@ namespace BackEnd
         internal static void Start()
         {
             Orders.Clear();
+            Deleted.Clear();
             ulLastOrder = 1000000;
             iLastTrade = 5000;
             foreach (UserData u in Data.Users)
@@ -536,8 +538,9 @@ namespace BackEnd
         static List<clsNetPosition> Positions(UserData u, SendMessageType which)
         {
             DateTime dtToday = DateTime.Today;
-            return Trades.Where(t => t.User == u && (which == SendMessageType.NetPositionAll || (which == SendMessageType.NetPositionToday) == (clsLIBFunction.SecondToDateTime(t.Updated) >= dtToday)))
-                .GroupBy(t => t.SymbolID).Select(g => NetPosition(Data.Symbol(g.Key), g)).ToList();
+            // A symbol whose trades in this book were all deleted stays, as a row of zeros.
+            return Trades.Concat(Deleted).Where(t => t.User == u && (which == SendMessageType.NetPositionAll || (which == SendMessageType.NetPositionToday) == (clsLIBFunction.SecondToDateTime(t.Updated) >= dtToday)))
+                .GroupBy(t => t.SymbolID).Select(g => NetPosition(Data.Symbol(g.Key), g.Except(Deleted))).ToList();
         }
 
         static clsNetPosition NetPosition(SymbolData s, IEnumerable<Order> trades)
