@@ -104,6 +104,20 @@ namespace WELTEVIA.Tests
             AppHost.Tap("txtresetOk");
             AppSession.WaitForText("Password SMS set to your mobile.");
             Assert.Contains("reset-password", ServerHost.Execute("users").Split('\n').First(l => l.StartsWith("1001")));
+            AppHost.Button("positive");
+            ServerHost.Stop();
+            AppHost.Tap("btnForgotPassword");
+            AppHost.Type("txtUserNameOrAddress", "1001");
+            AppHost.Type("txtMobile", "9820012345");
+            AppHost.Tap("txtresetOk");
+            AppSession.WaitForText("Please check internet connection.");
+            AppHost.Button("positive");
+            ServerHost.Start(null, Path.Combine(app.DataDir, "mail"));
+            AppHost.Type("txtUserName", "1001");
+            AppHost.Type("txtPassword", "gold123");
+            AppHost.Type("txtMiniAdminID", "ADM01");
+            AppHost.Tap("btnLogin");
+            AppSession.WaitForActivity<MDIActivity>(30000);
         }
 
         [Fact]

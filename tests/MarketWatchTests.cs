@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Android.App;
 using Android.Widget;
@@ -88,6 +90,22 @@ namespace WELTEVIA.Tests
         }
 
         [Fact]
+        public void UnreadableWorkspaceStartsEmptyAndSaveWritesItAnew()
+        {
+            string sDir = Path.Combine(Path.GetTempPath(), "weltevia-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(sDir, "files"));
+            File.WriteAllText(Path.Combine(sDir, "files", "ws.xml"), "");
+            using var app = new AppSession(dataDir: sDir);
+            AppSession.Login();
+            AppSession.WaitForText("MarketWatchList ListView (0 rows)");
+            OrderUi.AddSymbols(1);
+            AppSession.WaitFor(() => OrderUi.Cells("MarketWatchList", "txtSymbol").SequenceEqual(new[] { "GOLDM" }), "GOLDM added");
+            AppHost.Menu("action_tradesave");
+            AppSession.WaitForText("Information successfully saved.");
+            Assert.Contains("Name=\"GOLDM\"", File.ReadAllText(Path.Combine(sDir, "files", "ws.xml")));
+        }
+
+        [Fact]
         public void SymbolInfoShowsLotAndBrokerage()
         {
             using var app = new AppSession();
@@ -101,6 +119,10 @@ namespace WELTEVIA.Tests
             Assert.Contains("\"Brokerage : Buy 0.02, Sell 0.02 (Percent)\"", AppSession.Screen);
             ServerHost.Execute("brokerage 2 P P,B,0.05");
             AppSession.WaitForText("Brokerage : Buy 0.05, Sell 0.05 (Percent)");
+            clsStatic.cDictSpotSymbolNew.TryRemove(5, out _);
+            clsStatic.cDictSpotSymbol.TryRemove("GUINEA", out _);
+            ServerHost.Execute("symbol 5 MaxLotSize=40");
+            AppSession.WaitFor(() => clsStatic.cDictSpotSymbol.TryGetValue("GUINEA", out var s) && s.MaxLotSize == 40 && clsStatic.cDictSpotSymbolNew.ContainsKey(5), "GUINEA added");
         }
 
         [Fact]

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using Android.App;
 using BackEnd;
 using WELTEVIA.APP.Activity;
+using WELTEVIACommonLIB;
+using WELTEVIAGlobalObject.Network;
+using WELTEVIAStruct;
 using Xunit;
 
 namespace WELTEVIA.Tests
@@ -22,6 +26,13 @@ namespace WELTEVIA.Tests
             Assert.Contains("lstNews ListView (3 rows)", AppSession.Screen);
             ServerHost.Execute("news 1 flash Gold at record | Gold crossed its high.");
             AppSession.WaitForToast("News Arriverd ::   Gold at record");
+            Trading.ToAll(Trading.Json(enumMessageCode.NewsDownload, new List<clsNews>()
+            {
+                new clsNews() { NewsID = 10, CategoryID = 1, Title = "Silver at record", Time = clsLIBFunction.DateFormat_dd_MMM_yyyy_HH_mm_ss(System.DateTime.Now), IsFlash = true },
+                new clsNews() { NewsID = 11, CategoryID = 2, Title = "Rupee firms", Time = clsLIBFunction.DateFormat_dd_MMM_yyyy_HH_mm_ss(System.DateTime.Now), IsFlash = false }
+            }), "news 10 (flash), 11");
+            AppSession.WaitForText("txtBhav1=\"Rupee firms\"");
+            Assert.Contains("lstNews ListView (6 rows)", AppSession.Screen);
             AppHost.Back();
             AppSession.WaitForActivity<MDIActivity>();
         }

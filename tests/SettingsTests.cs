@@ -122,6 +122,9 @@ namespace WELTEVIA.Tests
             AppSession.WaitFor(() => Path0 == Path.Combine(sRoot, "a"), "folder a");
             AppHost.Back();
             AppSession.WaitFor(() => Path0 == sRoot, "back in the start folder");
+            Directory.Delete(Path.Combine(sRoot, "b"));
+            AppHost.Tap("lstViewFileExplorer", 0);
+            Assert.Equal(sRoot, Path0);
             foreach (string sUp in new[] { "emulated", "storage" })
             {
                 AppHost.Back();

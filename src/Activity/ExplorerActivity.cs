@@ -49,6 +49,7 @@ namespace WELTEVIA.APP.Activity
                 lstDir.Sort(new ExplorerItemSort());
                 lstViewFileExplorer.Adapter = objAdapter;
                 AndroidX.AppCompat.Widget.Toolbar toolbar = FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.my_toolbar);
+                SetSupportActionBar(toolbar);
 
                 currentDir = Android.OS.Environment.ExternalStorageDirectory;
                 LoadDirectories(currentDir);
@@ -105,8 +106,7 @@ namespace WELTEVIA.APP.Activity
                 // is ignored.
                 if (item.Image == "directory_icon" || item.Image == "directory_up")
                 {
-                    currentDir = new Java.IO.File(item.Path);
-                    LoadDirectories(currentDir);
+                    LoadDirectories(new Java.IO.File(item.Path));
 
                 }
             }
@@ -148,8 +148,7 @@ namespace WELTEVIA.APP.Activity
                 {
                     // Parent can be null at the filesystem root; any resulting exception is caught
                     // and logged below.
-                    currentDir = new Java.IO.File(currentDir.Parent);
-                    LoadDirectories(currentDir);
+                    LoadDirectories(new Java.IO.File(currentDir.Parent));
 
                 }
             }
@@ -161,9 +160,10 @@ namespace WELTEVIA.APP.Activity
 
         private void LoadDirectories(Java.IO.File f)
         {
-            // Throws for an unreadable or missing folder before the title or list changes, so the
-            // screen keeps showing the previous folder when this fails.
+            // Throws for an unreadable or missing folder before the current folder, title or list
+            // changes, so the screen and the selection keep the previous folder when this fails.
             string[] dirs = Directory.GetDirectories(f.AbsolutePath);
+            currentDir = f;
 
             this.SupportActionBar.Title = "Current Dir: " + f.Name.ToString();
             tvCurrentPathExporer.Text = f.AbsolutePath.ToString();

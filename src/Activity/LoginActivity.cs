@@ -201,7 +201,10 @@ namespace WELTEVIA.APP.Activity
         void LoginRequestThread()
         {
             if (!ValidatingRequest())
+            {
+                isForgotPassord = false;
                 return;
+            }
             SetMessage("Connecting to server.....");
             clsTcpState ltcpState = null;
             try
@@ -308,6 +311,12 @@ namespace WELTEVIA.APP.Activity
                 SetMessage("Server not replying");
                 ShowProgress(false);
                 Android.Util.Log.WriteLine(Android.Util.LogPriority.Error, "WELTEVIA", ex.Message);
+            }
+            finally
+            {
+                // A password-reset request is sent at most once: whether it went out or failed, the
+                // next Login tap logs in.
+                isForgotPassord = false;
             }
         }
         string GeMemoryInfo()
@@ -752,7 +761,7 @@ namespace WELTEVIA.APP.Activity
                     else
                     {
                         dialog.Dismiss();
-                        sMobile = lMobile.ToString();
+                        sMobile = txtMobile.Text.Trim();
                         isForgotPassord = true;
                         LoginRequestTask();
                     }

@@ -350,7 +350,6 @@ namespace WELTEVIA.APP.Activity
                                 Toast.MakeText(this, "News Arriverd ::   " + news.Title, ToastLength.Long).Show();
                         });
                         clsStatic.mHandler.Post(mHandler);
-                        break;
                     }
                 }
             }
@@ -409,7 +408,9 @@ namespace WELTEVIA.APP.Activity
                 dsNetPosition.ReadXml(new System.IO.StringReader(strData));
 
                 WELTEVIA.APP.DataHolder.clsSpotSymbolHolder objSelected;
-                if (WELTEVIA.APP.Classes.clsStatic.cDictSpotSymbolNew.TryGetValue(objStruct.iSymbolID, out objSelected))
+                // A symbol the app does not hold yet is added, then filled from the message like a known one.
+                if (WELTEVIA.APP.Classes.clsStatic.cDictSpotSymbolNew.TryGetValue(objStruct.iSymbolID, out objSelected)
+                    || WELTEVIA.APP.Classes.clsStatic.cDictSpotSymbolNew.TryAdd(objStruct.iSymbolID, objSelected = new WELTEVIA.APP.DataHolder.clsSpotSymbolHolder() { SymbolID = objStruct.iSymbolID }))
                 {
                     objSelected.Symbol = objStruct.sSymbol;
                     objSelected.Desc = objStruct.sDesc;
@@ -1339,6 +1340,7 @@ namespace WELTEVIA.APP.Activity
                 catch (Exception ex)
                 {
                     WELTEVIAGlobalObject.clsErrorWrite.WriteLogFiles(ex);
+                    clsStatic.mHandler.Post(new Java.Lang.Runnable(() => Toast.MakeText(this, "Unable to send report.", ToastLength.Long).Show()));
                 }
             });
             mThread.Start();

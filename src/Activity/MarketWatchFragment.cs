@@ -51,20 +51,13 @@ namespace WELTEVIA.APP.Activity
             try
             {
                 Console.Info("WELTEVIA", "in OnActivityCreated market frag  1");
-                if (savedInstanceState == null)
-                {
-                    lstGridRowValues = LoadWorkSpace();
+                // A restored view is built like a new one: the saved adapter carries no rows and
+                // the symbol lists belong to this fragment, so the workspace is loaded again and
+                // the menu provider, tied to this view, is added again.
+                lstGridRowValues = LoadWorkSpace();
 
-                    objListAdaptor = new MarketWatchAdapter(Context, lstGridRowValues);
-                    ((AndroidX.Core.View.IMenuHost)RequireActivity()).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
-                }
-                else
-                {
-                    // On restore, the adapter comes from the bundle. In that path lstGridRowValues
-                    // and lstMarketWatchSymbol are not reloaded and remain null, and no menu
-                    // provider is added here.
-                    objListAdaptor = (MarketWatchAdapter)savedInstanceState.GetParcelable("MarketWatchRowAdp");
-                }
+                objListAdaptor = new MarketWatchAdapter(Context, lstGridRowValues);
+                ((AndroidX.Core.View.IMenuHost)RequireActivity()).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
                 lstViewMarketWatch = view.FindViewById<ListView>(Resource.Id.MarketWatchList);
                 lstViewMarketWatch.Adapter = objListAdaptor;
@@ -279,9 +272,10 @@ namespace WELTEVIA.APP.Activity
             {
                 WELTEVIAGlobalObject.clsErrorWrite.WriteLogFiles(ex);
             }
-            // This returns null when the file is missing or cannot be read. In that case
-            // lstMarketWatchSymbol may stay null too, and later list operations would throw.
-            return null;
+            // A missing or unreadable file gives an empty watch list, which the user can fill and
+            // save anew.
+            lstMarketWatchSymbol = new List<string>();
+            return new List<clsLiveRateHolder>();
         }
 
         private void SaveWorkSpace()
@@ -291,10 +285,8 @@ namespace WELTEVIA.APP.Activity
             {
                 XmlDocument itemsXmlDoc = new XmlDocument();
                 itemsXmlDoc.XmlResolver = null;
-                itemsXmlDoc.Load(Path.Combine(Activity.FilesDir.AbsolutePath, "ws.xml"));
-                // The file is loaded only so the same document object can be cleared and written
-                // back. Because of that, a missing or broken ws.xml makes the save fail instead of
-                // creating a new file.
+                // The document is built from the watch list alone, so a missing or broken ws.xml
+                // is replaced by a new file.
                 itemsXmlDoc.RemoveAll();
                 XmlElement objSymbols = itemsXmlDoc.CreateElement("Symbols");
                 if (lstMarketWatchSymbol.Count > 0)

@@ -66,13 +66,9 @@ namespace WELTEVIA.APP.Activity
             base.OnViewCreated(view, savedInstanceState);
             try
             {
-                // The provider is added only when there is no saved state. It is tied to
-                // ViewLifecycleOwner, so the menu is removed with the view and shown only while
-                // the view is resumed.
-                if (savedInstanceState == null)
-                {
-                    RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
-                }
+                // The provider is tied to ViewLifecycleOwner, so the menu is removed with the view
+                // and shown only while the view is resumed; each new view, restored or not, adds it.
+                RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
                 // Settings must load before the header is built, because the header reads
                 // cDictColumnIndex, FontSize and the grid line scheme.
                 LoadSettings();
@@ -668,10 +664,10 @@ namespace WELTEVIA.APP.Activity
                         int iMaxLen = 0;
                         try
                         {
-                            // The column width is sized to the longest value in today's positions,
-                            // even when the all-days view is active. An empty dictionary makes Max
-                            // throw, and iMaxLen stays 0.
-                            iMaxLen = clsStatic.cDictNetPositionToday.Values.Max(c => Convert.ToString(c.GetType().GetProperty(colName).GetValue(c)).Length);
+                            // The column width is sized to the longest value in the rows shown,
+                            // today's or all days'. An empty list makes Max throw, and iMaxLen
+                            // stays 0.
+                            iMaxLen = lstGridRowValues.Max(c => Convert.ToString(c.GetType().GetProperty(colName).GetValue(c)).Length);
                         }
                         catch (Exception)
                         {

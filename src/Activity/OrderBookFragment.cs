@@ -86,12 +86,10 @@ namespace WELTEVIA.APP.Activity
             base.OnViewCreated(view, savedInstanceState);
             try
             {
-                if (savedInstanceState == null)
-                {
-                    this.RequireActivity().AddMenuProvider(
-                        this, this.ViewLifecycleOwner, Lifecycle.State.Resumed
-                    );
-                }
+                // Tied to this view's lifecycle, so each new view, restored or not, adds it again.
+                this.RequireActivity().AddMenuProvider(
+                    this, this.ViewLifecycleOwner, Lifecycle.State.Resumed
+                );
                 LoadSettings();
 
                 lstViewHeader = view.FindViewById<LinearLayout>(Resource.Id.lstViewHeader); // get the reference of HeaderViewHolder
@@ -258,7 +256,8 @@ namespace WELTEVIA.APP.Activity
 
             Runnable myRunnable = new Runnable(() =>
             {
-                objGridRowAdapter.NotifyDataSetChanged();
+                // Null once the fragment is destroyed before the posted redraw runs.
+                objGridRowAdapter?.NotifyDataSetChanged();
             });
 
             clsStatic.mHandler.Post(myRunnable);

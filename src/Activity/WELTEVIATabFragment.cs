@@ -26,6 +26,7 @@ namespace WELTEVIA.APP.Activity
         ViewPager2 pager;
         TabLayout tabLayout;
         BackInvokeCallback callBack13;
+        BackPressedCallback callBack;
         int[] imageResId = new int[]{
                     Resource.Drawable.room,
                     Resource.Drawable.my_equipment_inactive ,
@@ -68,7 +69,8 @@ namespace WELTEVIA.APP.Activity
 
             if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
             {
-                RequireActivity().OnBackPressedDispatcher.AddCallback(this, new BackPressedCallback(RequireActivity()));
+                callBack = new BackPressedCallback(RequireActivity());
+                RequireActivity().OnBackPressedDispatcher.AddCallback(this, callBack);
             }
             else
             {
@@ -82,6 +84,10 @@ namespace WELTEVIA.APP.Activity
             {
                 callBack13?.UnRegister();
             }
+            else
+            {
+                callBack?.Remove();
+            }
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -89,7 +95,9 @@ namespace WELTEVIA.APP.Activity
 
             pager = view.FindViewById<ViewPager2>(Resource.Id.Fragmentpager);
             tabLayout = view.FindViewById<TabLayout>(Resource.Id.tabs);
-            pager.Adapter = new TabPagerAdaptor(Activity.SupportFragmentManager, Activity.Lifecycle);
+            // The pages belong to this fragment, so they go with it and are not left in the
+            // activity when its view is made again.
+            pager.Adapter = new TabPagerAdaptor(ChildFragmentManager, Lifecycle);
             // Titles are filled before the mediator is attached, because TabStrategy and the page
             // callback index into this list by position.
             for (int i = 0; i < pager.Adapter.ItemCount; i++)
@@ -164,9 +172,6 @@ namespace WELTEVIA.APP.Activity
             }
             public void OnConfigureTab(TabLayout.Tab p0, int p1)
             {
-                // SelectedFragment ends up as the title of the last tab configured, not the tab
-                // the user picked.
-                WELTEVIATabFragment.SelectedFragment = lstTabPageTitles[p1];
                 p0.SetText(lstTabPageTitles[p1]);
             }
         }
@@ -187,6 +192,7 @@ namespace WELTEVIA.APP.Activity
                     // The title is also stored in clsStatic.iActionBarTitle for use outside this
                     // fragment.
                     clsStatic.iActionBarTitle = WELTEVIATabFragment.lstTabPageTitles[position];
+                    WELTEVIATabFragment.SelectedFragment = clsStatic.iActionBarTitle;
                     mActivity.SupportActionBar.SetTitle(clsStatic.iActionBarTitle);
                 }
                 catch (Exception ex)

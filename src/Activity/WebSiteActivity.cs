@@ -139,11 +139,11 @@ namespace WELTEVIA.APP.Activity
             else
             {
                 // The web service calls block, so they run on a background thread. Each failing
-                // pass waits 3 seconds and retries. A pass that completes ends the loop through
-                // the break.
+                // pass waits 3 seconds and retries until the screen is destroyed. A pass that
+                // completes ends the loop through the break.
                 new Thread(() =>
                 {
-                    while (true)
+                    while (!IsDestroyed)
                     {
                         try
                         {
@@ -545,7 +545,9 @@ namespace WELTEVIA.APP.Activity
                     try
                     {
                         lblNewsLastUpdate.Text = arrNewsHeadline[arrNewsHeadline.Length - 1];
-
+                        // A refreshed list may be shorter than the last one, so its rotation
+                        // starts again from the first headline.
+                        iNewsCnt = 0;
                         NewsHeadLineBlinking();
                     }
                     catch (Exception ex)

@@ -26,17 +26,11 @@ namespace WELTEVIA.APP.ViewHolder.TabPagerHolders
          SurveillanceFragment objSurveillanceFrg;
 
         /// <summary>
-        /// All five fragments are created up front. The same instance is returned every time its
-        /// position is requested.
+        /// No fragment is made here. GetItem makes a new one each time ViewPager2 asks for a
+        /// position, since a page it destroyed cannot be added again.
         /// </summary>
         public TabPagerAdaptor(FragmentManager frg, Lifecycle lf) : base(frg,lf)
         {
-            objMarketFrg = new MarketWatchFragment();
-               objOrderBookFrg = new OrderBookFragment(); 
-               objTradeBookFrg = new TradeBookFragment();
-               objNetPositionFrg = new NetPositionFragment();
-
-            objSurveillanceFrg = new SurveillanceFragment();
         }
 
         /// <summary>
@@ -76,16 +70,16 @@ namespace WELTEVIA.APP.ViewHolder.TabPagerHolders
             switch (position)
             {
                 case 0:
-                    return objMarketFrg;
+                    return objMarketFrg = new MarketWatchFragment();
                 case 1:
-                    return objOrderBookFrg;
+                    return objOrderBookFrg = new OrderBookFragment();
                 case 2:
-                    return objTradeBookFrg;
+                    return objTradeBookFrg = new TradeBookFragment();
 
                 case 3:
-                    return objNetPositionFrg;
+                    return objNetPositionFrg = new NetPositionFragment();
                 case 4:
-                    return objSurveillanceFrg;
+                    return objSurveillanceFrg = new SurveillanceFragment();
             }
             // Reached only for a position outside 0 to 4.
             return null;

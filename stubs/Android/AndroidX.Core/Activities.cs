@@ -158,7 +158,8 @@ namespace AndroidX.AppCompat.App
     {
         private ActionBar actionBar;
 
-        public ActionBar SupportActionBar => actionBar ??= new ActionBar(this, null);
+        // The app's themes have no window action bar, so there is none until a toolbar is set.
+        public ActionBar SupportActionBar => actionBar;
         public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => actionBar = new ActionBar(this, toolbar);
     }
 

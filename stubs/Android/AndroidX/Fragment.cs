@@ -17,6 +17,8 @@ namespace AndroidX.Fragment.App
         internal int ContainerId;
         internal ViewGroup Container;
         internal bool Destroyed;
+        FragmentManager childManager;
+        AndroidX.Lifecycle.Lifecycle lifecycle;
 
         public FragmentActivity Activity => Manager?.Host;
         public Context Context => Activity;
@@ -25,6 +27,9 @@ namespace AndroidX.Fragment.App
         public bool IsResumed => State == FragmentManager.Resumed;
         internal bool IsAlive => Manager != null && !Destroyed;
         public ILifecycleOwner ViewLifecycleOwner => this;
+        public AndroidX.Lifecycle.Lifecycle Lifecycle => lifecycle ??= new FragmentLifecycle(this);
+        // Fragments added here follow this fragment's state: after it on the way up, before it on the way down.
+        public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(RequireActivity());
         public Android.Content.Res.Resources Resources => RequireActivity().Resources;
 
         public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException("Fragment " + GetType().Name + " not attached to an activity.");
@@ -61,9 +66,11 @@ namespace AndroidX.Fragment.App
                     if (View.Parent == null) Container?.AddView(View);
                     OnViewCreated(View, null);
                 }
+                childManager?.DispatchState(State);
             }
             while (State > target)
             {
+                childManager?.DispatchState(State - 1);
                 if (State-- == FragmentManager.Resumed) OnPause();
                 else if (State == FragmentManager.Created) OnStop();
                 else
@@ -79,6 +86,20 @@ namespace AndroidX.Fragment.App
                 }
             }
         }
+    }
+
+    internal sealed class FragmentLifecycle : AndroidX.Lifecycle.Lifecycle
+    {
+        readonly Fragment owner;
+
+        internal FragmentLifecycle(Fragment owner) { this.owner = owner; }
+
+        public override State CurrentState => owner.Destroyed ? State.Destroyed : owner.State switch
+        {
+            FragmentManager.Resumed => State.Resumed,
+            FragmentManager.Started => State.Started,
+            _ => State.Created
+        };
     }
 
     public class FragmentManager : Java.Lang.Object
