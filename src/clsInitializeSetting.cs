@@ -27,13 +27,15 @@ namespace WELTEVIA.APP
                 {
                     Thread.Sleep(1000);
                 }
-                objDownload.CloseConnection();
             }
             catch (System.Exception ex)
             {
-                // Errors are only logged, and steps after the throw, such as CloseConnection, are
-                // skipped.
+                // Errors are only logged; the steps after the throw are skipped.
                 clsErrorWrite.WriteLogFiles(ex);
+            }
+            finally
+            {
+                objDownload.CloseConnection();
             }
         }
 

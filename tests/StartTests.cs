@@ -1,6 +1,8 @@
+using System.IO;
 using System.Threading;
 using Android.App;
 using WELTEVIA.APP.Activity;
+using WELTEVIA.APP.Classes;
 using Xunit;
 
 namespace WELTEVIA.Tests
@@ -13,6 +15,15 @@ namespace WELTEVIA.Tests
             using var app = new AppSession();
             AppSession.WaitForActivity<WebSiteActivity>();
             Assert.Contains("btnLogin_web", AppSession.Screen);
+        }
+
+        [Fact]
+        public void FileReadBackKeepsMultibyteTextAcrossReads()
+        {
+            using var app = new AppSession();
+            string sText = "<News>" + new string('\u20B9', 700) + "</News>";
+            File.WriteAllText(Path.Combine(app.DataDir, "files", "utf8.xml"), sText);
+            Assert.Equal(sText, new clsXmlParser().ReadFromFile(AppHost.TopActivity, "utf8.xml"));
         }
 
         [Fact]

@@ -93,16 +93,24 @@ namespace WELTEVIA.APP.Classes
                 // A missing file or any other failure returns "".
                 Java.IO.InputStream inStream = new Java.IO.FileInputStream(new Java.IO.File(context.FilesDir, xmlFile));
                 byte[] buf = new byte[1024];
+                // The decoder keeps a multibyte character split across two reads until its last
+                // byte arrives, so only the bytes read are decoded and written.
+                System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(buf.Length)];
                 int len;
-                while ((len = inStream.Read(buf)) != -1)
+                try
                 {
-                    // The whole 1024-byte buffer is decoded each time, and then the first len
-                    // chars are written. Char count equals byte count only for single-byte text.
-                    outStream.Write(System.Text.Encoding.UTF8.GetString(buf), 0, len);
+                    while ((len = inStream.Read(buf)) != -1)
+                    {
+                        outStream.Write(chars, 0, decoder.GetChars(buf, 0, len, chars, 0));
+                    }
+                }
+                finally
+                {
+                    inStream.Close();
                 }
 
                 String data = outStream.ToString();
-                inStream.Close();
                 outStream.Close();
 
                 Log.Info("WELTEVIA", "File path ***" + Path.Combine(context.FilesDir.AbsolutePath, xmlFile) + "****");
