@@ -62,12 +62,10 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
                 holder = new MarketWatchViewHolder(convertView);
 
                 // Event for Bid and Ask buttons.
-                holder.btnAsk.Tag = position;
                 // Handlers are attached only when a view is first inflated, so a recycled row
                 // never gets a second subscription.
                 holder.btnAsk.Click += BtnAsk_Click;
 
-                holder.btnBid.Tag = position;
                 holder.btnBid.Click += BtnBid_Click;
                 convertView.Tag = holder;
             }
@@ -75,6 +73,10 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
             {
                 holder = (MarketWatchViewHolder)convertView.Tag;
             }
+            // The buttons carry the position they are bound to now, so a recycled row orders
+            // the symbol it shows.
+            holder.btnAsk.Tag = position;
+            holder.btnBid.Tag = position;
 
             //Set display values.
             holder.txtSymbol.SetText(lstLiveRate[position].Symbol, TextView.BufferType.Normal);

@@ -44,19 +44,18 @@ namespace WELTEVIA.APP.ViewHolder.MoveSymbolHolders
 			{
                 convertView = l_Inflater.Inflate(Resource.Layout.xml_new_movesymbol_row, parent, false);
 				holder = new MoveSymbolViewHolder(convertView, position);
-				// The click handlers and the radio Tag are set only when a row is first inflated.
-				// They keep the position that row was created for.
+				// The click handlers are set only when a row is first inflated. They read the
+				// position the row is bound to now, which a recycled row updates below.
 				convertView.Click += (sender, CheckedEventArgs) =>
 				{
-					UpdateView(position);
+					UpdateView(holder.iPostion);
 				};
 
 
                 holder.rdoMoveSymbol.Click += (sender, CheckedEventArgs) =>
                 {
-                    UpdateView(position);
+                    UpdateView(holder.iPostion);
                 };
-                holder.rdoMoveSymbol.Tag = position;
                 
 				convertView.Tag = holder;
 			}
@@ -64,6 +63,8 @@ namespace WELTEVIA.APP.ViewHolder.MoveSymbolHolders
 			{
 				holder = (MoveSymbolViewHolder)convertView.Tag;
 			}
+            holder.iPostion = position;
+            holder.rdoMoveSymbol.Tag = position;
             // Text and check state are rebound on every call, including for recycled rows.
             holder.tvMoveSymbol.Text = lstSymbol[position].Symbol;
             holder.rdoMoveSymbol.Checked = lstSymbol[position].IsChecked;

@@ -16,7 +16,7 @@ namespace WELTEVIA.APP.ViewHolder.MoveSymbolHolders
         public TextView tvMoveSymbol;
         public RadioButton rdoMoveSymbol;
         /// <summary>
-        /// Position the row was inflated for. It is not updated when the row is recycled for
+        /// Position the row is bound to. The adapter updates it when the row is recycled for
         /// another position.
         /// </summary>
         public int iPostion;

@@ -33,6 +33,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
         /// Holds the position last bound during the current window. It is -1 before any bind.
         /// </summary>
         public int iRowPos = -1;
+        NetPositionViewHolder objLastViewHolder;
         PaintTask objPaintTask;
 
         /// <summary>
@@ -79,22 +80,20 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
             // When ISDBUG is set, every call binds the row and no PaintTask is started.
             if (!clsConstant.ISDBUG)
             {
-                // Inside an open window, a repeat call for the same position returns the row
-                // unchanged unless the font size changed. A call for a different position is still
-                // bound.
-                if ((!isDrawing || iRowPos != position) || isFontSizeChanged)
+                // Inside an open window, a repeat call for the same position with the row view
+                // last bound to it returns the row unchanged unless the font size changed. A call
+                // for a different position or another view is still bound.
+                if ((!isDrawing || iRowPos != position || holderNet != objLastViewHolder) || isFontSizeChanged)
                 {
                     iRowPos = position;
+                    objLastViewHolder = holderNet;
                     if (!isDrawing)
                     {
                         isDrawing = true;
-                        // Only one PaintTask runs at a time. A new one starts only after the
-                        // previous one has finished, so windows never overlap.
-                        if (objPaintTask.IsCompleted)
-                        {
-                            objPaintTask = new PaintTask(this);
-                            objPaintTask.Execute();
-                        }
+                        // The last PaintTask cleared isDrawing as its final step, so a new window
+                        // always gets its own task and windows never overlap.
+                        objPaintTask = new PaintTask(this);
+                        objPaintTask.Execute();
                     }
                 }
                 else

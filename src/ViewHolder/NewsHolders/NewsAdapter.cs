@@ -33,6 +33,7 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
         Android.Content.Context contex;
         NewsActivity frgNews;
         public int iRowPos = -1;
+        NewsViewHolder objLastViewHolder;
         public bool isDrawing = false;
         public bool isFontSizeChanged = false;
         PaintTask objPaintTask;
@@ -66,22 +67,20 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
             }
             if (clsConstant.ISDBUG == false)
             {
-                // A full bind runs when no delay is pending, the position changed, or the font
-                // size changed. A repeat call for the same position within the delay returns the
-                // row unchanged.
-                if (isDrawing == false || iRowPos != position || isFontSizeChanged == true)
+                // A full bind runs when no delay is pending, the position or row view changed, or
+                // the font size changed. A repeat call for the same position and row within the
+                // delay returns the row unchanged.
+                if (isDrawing == false || iRowPos != position || r_viewHolder != objLastViewHolder || isFontSizeChanged == true)
                 {
                     iRowPos = position;
+                    objLastViewHolder = r_viewHolder;
                     if (isDrawing == false)
                     {
                         isDrawing = true;
-                        // At most one delay task runs at a time. A new one starts only after the
-                        // last has completed.
-                        if (objPaintTask.IsCompleted)
-                        {
-                            objPaintTask = new PaintTask(this);
-                            objPaintTask.ExecuteOnExecutor();
-                        }
+                        // The last delay task cleared isDrawing as its final step, so each new
+                        // delay gets its own task and at most one delay is pending at a time.
+                        objPaintTask = new PaintTask(this);
+                        objPaintTask.ExecuteOnExecutor();
                     }
                 }
                 else

@@ -34,12 +34,12 @@ namespace WELTEVIA.APP.ViewHolder.OrderBookHolders
         Android.Content.Context contex;
         OrderBookFragment frgOrderBook;
         public int iRowPos = -1;
+        OrderBookViewHolder objLastViewHolder;
         public bool isDrawing = false;
         public bool isFontSizeChanged = false;
         PaintTask objPaintTask;
         /// <summary>
-        /// No PaintTask is made here. The first throttled GetView creates it, hence the null check
-        /// below.
+        /// No PaintTask is made here. The first throttled GetView creates it.
         /// </summary>
         public OrderBookAdapter(OrderBookFragment cont, List<clsOrderEntryHolder> results)
         {
@@ -71,23 +71,21 @@ namespace WELTEVIA.APP.ViewHolder.OrderBookHolders
 
                 if (clsConstant.ISDBUG == false)
                 {                    
-                    // A full bind runs when no delay is pending, the position changed, or the font
-                    // size changed. A repeat call for the same position within the delay returns
-                    // the row as last drawn.
-                    if(isDrawing == false || iRowPos != position || isFontSizeChanged == true)
+                    // A full bind runs when no delay is pending, the position or row view
+                    // changed, or the font size changed. A repeat call for the same position and
+                    // row within the delay returns the row as last drawn.
+                    if(isDrawing == false || iRowPos != position || r_viewHolder != objLastViewHolder || isFontSizeChanged == true)
                     {
                         iRowPos = position;
+                        objLastViewHolder = r_viewHolder;
                         if(isDrawing == false)
                         {
                             Log.Info("WELTEVIA", "Created orderbook row grid ");
                             isDrawing = true;
-                            // Null before the first throttled bind. Otherwise a new delay starts
-                            // only once the previous one has finished.
-                            if (objPaintTask == null || objPaintTask.IsCompleted)
-                            {
-                                objPaintTask = new PaintTask(this);
-                                objPaintTask.ExecuteOnExecutor();
-                            }
+                            // The previous delay cleared isDrawing as its final step, so each new
+                            // delay gets its own task.
+                            objPaintTask = new PaintTask(this);
+                            objPaintTask.ExecuteOnExecutor();
                         }
                     }                
                     else
@@ -242,17 +240,11 @@ namespace WELTEVIA.APP.ViewHolder.OrderBookHolders
 
         public int Compare(clsOrderEntryHolder x, clsOrderEntryHolder y)
         {         
-            // Parsing follows the current culture. A null time becomes DateTime.MinValue and sorts
-            // last. If either value fails to parse, the pair counts as equal.
-            try{
-                var xd = Convert.ToDateTime(y.UpdateTime);
-                return xd.CompareTo(Convert.ToDateTime(x.UpdateTime));
-            }
-            catch (Exception ex)
-            {
-
-            }
-            return 0;
+            // Parsing follows the current culture. A null time or one that fails to parse becomes
+            // DateTime.MinValue and sorts last, so the order stays consistent.
+            DateTime.TryParse(y.UpdateTime, out DateTime yd);
+            DateTime.TryParse(x.UpdateTime, out DateTime xd);
+            return yd.CompareTo(xd);
         }
     }
 

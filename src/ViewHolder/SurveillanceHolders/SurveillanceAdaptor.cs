@@ -48,6 +48,7 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
         /// Last position bound. Together with isDrawing, it decides whether GetView skips a rebind.
         /// </summary>
         public int iRowPos = -1;
+        SurveillanceViewHolder objLastViewHolder;
         /// <summary>
         /// True while a PaintTask delay is pending. GetView sets it on the UI thread, and the task
         /// clears it from its background thread.
@@ -89,22 +90,21 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
             // Throttling applies only when ISDBUG is false. Otherwise every call binds fully.
             if (clsConstant.ISDBUG == false)
             {
-                // A full bind runs when no delay is pending, the position differs from the last
-                // call, or the font size changed. Example: GetView(3) twice within two seconds
-                // binds only on the first call, and the second returns the row as last drawn.
-                if (isDrawing == false || iRowPos != position || isFontSizeChanged == true)
+                // A full bind runs when no delay is pending, the position or row view differs
+                // from the last call, or the font size changed. Example: GetView(3) twice with the
+                // same row within two seconds binds only on the first call, and the second returns
+                // the row as last drawn.
+                if (isDrawing == false || iRowPos != position || r_viewHolder != objLastViewHolder || isFontSizeChanged == true)
                 {
                     iRowPos = position;
+                    objLastViewHolder = r_viewHolder;
                     if (isDrawing == false)
                     {
                         isDrawing = true;
-                        // A new delay starts only after the previous task has completed, so at
-                        // most one runs at a time.
-                        if (objPaintTask.IsCompleted)
-                        {
-                            objPaintTask = new PaintTask(this);
-                            objPaintTask.ExecuteOnExecutor();
-                        }
+                        // The previous task cleared isDrawing as its final step, so each new delay
+                        // gets its own task and at most one delay is pending at a time.
+                        objPaintTask = new PaintTask(this);
+                        objPaintTask.ExecuteOnExecutor();
                     }
                 }
                 else
