@@ -240,7 +240,7 @@ namespace WELTEVIA.APP.Activity
                         StructureDataType.ResetPasswordSMS Logon;
                         Logon = new StructureDataType.ResetPasswordSMS();
                         Logon.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(Logon));
-                        Logon.structMessageHeader.shMessageCode = 137;
+                        Logon.structMessageHeader.shMessageCode = (ushort)enumMessageCode.ResetPasswordSMS;
                         Logon.iUserID = clsStatic.iUserID;
                         Logon.sMobileNo = sMobile.ToString();
                         objTcpSocket.Send(Logon, ltcpState);
@@ -266,7 +266,7 @@ namespace WELTEVIA.APP.Activity
                     StructureDataType.LogonRequestClient Logon1;
                     Logon1 = new StructureDataType.LogonRequestClient();
                     Logon1.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(Logon1));
-                    Logon1.structMessageHeader.shMessageCode = 153;
+                    Logon1.structMessageHeader.shMessageCode = (ushort)enumMessageCode.LogonRequest;
                     Logon1.iUserID = clsStatic.iUserID;
                     Logon1.sPassword = clsStatic.sPassword;
                     Logon1.sAdminID = clsStatic.sAdminID;
@@ -536,20 +536,20 @@ namespace WELTEVIA.APP.Activity
             {
                 switch (msgCode)
                 {
-                    case 102: LoginResponse(bReceivePacket, state); break;
-                    case 137://sms send
+                    case (ushort)enumMessageCode.LogonResponse: LoginResponse(bReceivePacket, state); break;
+                    case (ushort)enumMessageCode.ResetPasswordSMS://sms send
                         ForgotPasswordResponse(true);
                         isForgotPassord = false;
                         ShowProgress(false);
                         objTcpSocket.DisconnectClient(state);
                         break;
-                    case 138://sms send fail
+                    case (ushort)enumMessageCode.ResetPasswordSMSFailed://sms send fail
                         ForgotPasswordResponse(false);
                         isForgotPassord = false;
                         ShowProgress(false);
                         objTcpSocket.DisconnectClient(state);
                         break;
-                    case 143:
+                    case (ushort)enumMessageCode.UserPasswordReset:
                         ChangePasswordNotificationEndUser(bReceivePacket);
                         break;
                 }
@@ -689,7 +689,7 @@ namespace WELTEVIA.APP.Activity
             try
             {                
                 clsCommon.SaveCredential();
-                SetTcpSocketState(1);
+                SetTcpSocketState((byte)clsLIBGlobalVar.LoginState.Logon);
                 DateTime dt = clsLIBFunction.SecondToDateTime(clsStatic.objLogonResponseClient.iExpireDate);
                 Java.Lang.Runnable rn2 = new Java.Lang.Runnable(() =>
                 {
@@ -847,7 +847,7 @@ namespace WELTEVIA.APP.Activity
                         if (objTcpState.wSocket != null && objTcpState.wSocket.Connected)
                         {
                             newPasswordStr = txtNewResetPassword.Text.Trim();
-                            clsStructOperation.SendDynamicDataStringMessage(143, txtNewResetPassword.Text.Trim(), objTcpState);
+                            clsStructOperation.SendDynamicDataStringMessage((ushort)enumMessageCode.UserPasswordReset, txtNewResetPassword.Text.Trim(), objTcpState);
                             dialog.Dismiss();
                         }
                         else

@@ -262,66 +262,66 @@ namespace WELTEVIA.APP.Activity
 
                 switch (msgCode)
                 {
-                    case 152:
+                    case (ushort)enumMessageCode.LiveRate:
                         BroadcastReceived(bReceivePacket);
                         break;
-                    case 111:
-                    case 135:
+                    case (ushort)enumMessageCode.OrderEntry:
+                    case (ushort)enumMessageCode.OrderEntryUpdate:
                         OrderEntryResponse(bReceivePacket);
                         break;
 
-                    case 163:
+                    case (ushort)enumMessageCode.ReLoadOrderEntry:
                         RemovePlacedOrder();
                         break;
 
-                    case 132:
-                    case 136:
+                    case (ushort)enumMessageCode.TradeEntry:
+                    case (ushort)enumMessageCode.TradeEntryUpdate:
                         Log.Info("WELTEVIA", msgCode.ToString());
                         TradeEntryResponse(bReceivePacket);
                         break;
 
-                    case 133:
+                    case (ushort)enumMessageCode.OrderCacelationUpdate:
                         OrderCancellationResponse(bReceivePacket);
                         break;
-                    case 134:
+                    case (ushort)enumMessageCode.EditOrderEntry:
                         EditOrderEntryResponse(bReceivePacket);
                         break;
-                    case 140:
+                    case (ushort)enumMessageCode.ServerClosed:
                         ServerClosed();
                         break;
-                    case 141:
-                    case 142:
-                        clsStatic.objLogonResponseClient.bIsTradingMarketStatus = msgCode == 141;
+                    case (ushort)enumMessageCode.MarketOpen:
+                    case (ushort)enumMessageCode.MarketClosed:
+                        clsStatic.objLogonResponseClient.bIsTradingMarketStatus = msgCode == (ushort)enumMessageCode.MarketOpen;
                         SetMarketStatus(true);
                         break;
-                    case 144:
+                    case (ushort)enumMessageCode.TradingAlert:
                         ChangeTradingAlert(bReceivePacket);
                         break;
-                    case 145:
+                    case (ushort)enumMessageCode.TradingAlertPermission:
                         ChangeTradingAlertPermission(bReceivePacket);
                         break;
-                    case 147:
-                    case 148:
+                    case (ushort)enumMessageCode.EditTrade:
+                    case (ushort)enumMessageCode.DeleteTrade:
                         EditAndDeleteTrade(bReceivePacket, msgCode);
                         break;
-                    case 10009:
+                    case (ushort)enumMessageCode.SymbolInfoChanged:
                         //Symbol Info update
                         SymbolInfoChangedNotification(bReceivePacket);
                         break;
-                    case 10011:
+                    case (ushort)enumMessageCode.BrokerageChanged:
                         //Brokerage Update
                         BrokerageChangedNotification(bReceivePacket);
                         break;
-                    case 1001:
+                    case (ushort)enumMessageCode.ErrorCodeDownload:
                         ErrorCodeDownload(bReceivePacket);
                         break;
-                    case 1026:
+                    case (ushort)enumMessageCode.NewsDownload:
                         NewsDownload(bReceivePacket);
                         break;
-                    case 166:
+                    case (ushort)enumMessageCode.FlashMessage:
                         MessageDownload(bReceivePacket);
                         break;
-                    case 143:
+                    case (ushort)enumMessageCode.UserPasswordReset:
                         ChangePasswordNotificationEndUser(bReceivePacket);
                         break;
                 }
@@ -652,7 +652,7 @@ namespace WELTEVIA.APP.Activity
         public void SendTradeAlert(AlertType at, bool value)
         {
             WELTEVIAStruct.StructureDataType.TradingAlertNotificationClient objSend = new TradingAlertNotificationClient();
-            objSend.structMessageHeader.shMessageCode = 144;
+            objSend.structMessageHeader.shMessageCode = (ushort)enumMessageCode.TradingAlert;
             objSend.structMessageHeader.shMessageSize = (ushort)Marshal.SizeOf(objSend);
             objSend.shAlertType = Convert.ToUInt16(at);
             objSend.bValue = value;
@@ -697,7 +697,7 @@ namespace WELTEVIA.APP.Activity
                 EditTradeRes objStruct = (EditTradeRes)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(EditTradeRes));
                 gch_1.Free();
 
-                if (iMsgCode == 148)
+                if (iMsgCode == (ushort)enumMessageCode.DeleteTrade)
                 {
                     //Delete Trade
                     WELTEVIA.APP.DataHolder.clsTradeEntryHolder objTrade;
@@ -1041,7 +1041,7 @@ namespace WELTEVIA.APP.Activity
                             IsTimeOut = true;
                             WELTEVIAStruct.StructureDataType.ReLoadOrderEntry objSet = new WELTEVIAStruct.StructureDataType.ReLoadOrderEntry();
                             objSet.structMessageHeader.shMessageSize = (ushort)Marshal.SizeOf(objSet);
-                            objSet.structMessageHeader.shMessageCode = 163;
+                            objSet.structMessageHeader.shMessageCode = (ushort)enumMessageCode.ReLoadOrderEntry;
                             objSet.iOrderUpdateTime = clsLIBFunction.DateTimeToSecond(Convert.ToDateTime(objOrderBook.SubmissionTime));
                             if (WELTEVIAGlobalObject.clsLIBGlobalVar.objTcpState.wSocket != null && WELTEVIAGlobalObject.clsLIBGlobalVar.objTcpState.wSocket.Connected)
                                 WELTEVIAGlobalObject.clsLIBGlobalVar.objTcpSocket.Send(objSet, WELTEVIAGlobalObject.clsLIBGlobalVar.objTcpState);

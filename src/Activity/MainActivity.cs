@@ -507,7 +507,7 @@ namespace WELTEVIA.APP.Activity
                     // state the reconnection task is started.
                     if (clsLIBGlobalVar.CurLoginStateVar != (byte)clsLIBGlobalVar.LoginState.Logout)
                     {
-                        clsConnectionStatus.SetTcpSocketState(4);
+                        clsConnectionStatus.SetTcpSocketState((byte)clsLIBGlobalVar.LoginState.Reconnection);
                         StartReconnection();
                     }
                 }
@@ -543,7 +543,7 @@ namespace WELTEVIA.APP.Activity
                 CancelKeepAliveTimer();
                 // Set before CloseConnection, which starts reconnection unless the login state is
                 // Logout.
-                clsConnectionStatus.SetTcpSocketState(2);
+                clsConnectionStatus.SetTcpSocketState((byte)clsLIBGlobalVar.LoginState.Logout);
                 CloseConnection();
 
                 Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() => { if (clsStatic.IsInternetDown) { Android.Widget.Toast.MakeText(this, "Network connection not proper...", Android.Widget.ToastLength.Long).Show(); } else { clsStatic.IsForceClose = true; } }));
@@ -590,7 +590,7 @@ namespace WELTEVIA.APP.Activity
                     // After the relogon reply the socket state is set, the app is re-enabled and
                     // symbol registration runs again on the new connection.
                     case (ushort)SendMessageType.Reconnect_Logon:
-                        clsConnectionStatus.SetTcpSocketState(1);
+                        clsConnectionStatus.SetTcpSocketState((byte)clsLIBGlobalVar.LoginState.Logon);
                         clsEventObjects.objEvent.RaiseEnableApplication();
 
                         clsSymbolRegistration.RegisterTask();

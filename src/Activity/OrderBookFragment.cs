@@ -328,7 +328,7 @@ namespace WELTEVIA.APP.Activity
                         ulong[] orderArray = clsStatic.cDictOrderBook.Values.Where(o => o.Status == "Pending").Select(f => f.OrderNo).ToArray();
                         if (orderArray.Count() > 0)
                         {
-                            clsStructOperation.SendDynamicListJson(160, orderArray, clsLIBGlobalVar.objTcpState);
+                            clsStructOperation.SendDynamicListJson((ushort)enumMessageCode.CancelAllOrders, orderArray, clsLIBGlobalVar.objTcpState);
                         }
                     }
                     catch (Exception ex)
