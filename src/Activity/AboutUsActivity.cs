@@ -46,7 +46,7 @@ namespace WELTEVIA.APP.Activity
 
         protected override void OnDestroy()
         {
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 // The null-conditional covers an OnCreate that failed before callBack13 was set.
                 callBack13?.UnRegister();

@@ -53,7 +53,7 @@ namespace WELTEVIA.APP.Activity
         protected override void OnDestroy()
         {
             objTcpSocket.OnSocketDataArrival -= objTcpSocket_OnSocketDataArrival;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 callBack13?.UnRegister();
             }
@@ -70,7 +70,7 @@ namespace WELTEVIA.APP.Activity
             {
                 SetContentView(Resource.Layout.login_layout);
                 clsCommon.FixFirstOpenOrientation(this);
-                if ((int)Android.OS.Build.VERSION.SdkInt < 33)
+                if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
                 {
                     OnBackPressedDispatcher.AddCallback(this, new BackPressedCallback(this));
                 }
@@ -290,7 +290,7 @@ namespace WELTEVIA.APP.Activity
 
                     }
                     Android.Content.PM.PackageInfo info;
-                    if ((int)Build.VERSION.SdkInt < 33)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.Tiramisu)
                     {
                         info = PackageManager.GetPackageInfo(PackageName, 0);
                     }

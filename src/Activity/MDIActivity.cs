@@ -414,10 +414,10 @@ namespace WELTEVIA.APP.Activity
                 {
                     objSelected.Symbol = objStruct.sSymbol;
                     objSelected.Desc = objStruct.sDesc;
-                    objSelected.ValueDate = Convert.ToInt16(objStruct.shValueDate);
+                    objSelected.ValueDate = objStruct.shValueDate;
                     objSelected.ExpireDate = clsLIBFunction.DateFormat_dd_MMM_yyyy(clsLIBFunction.SecondToDateTime(objStruct.iExpireDate));
                     objSelected.EffectiveDate = objStruct.cDateApply;
-                    objSelected.MaxLotSize = Convert.ToInt16(objStruct.shMaxLotSize);
+                    objSelected.MaxLotSize = objStruct.shMaxLotSize;
                     objSelected.IncDec = Convert.ToDouble(objStruct.fIncDec.ToString());
                     objSelected.MarginLot = Convert.ToDouble(objStruct.fMarginLot.ToString());
                     objSelected.MarginPercent = Convert.ToDouble(objStruct.fMarginPercent.ToString());

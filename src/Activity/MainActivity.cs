@@ -84,7 +84,7 @@ namespace WELTEVIA.APP.Activity
 
                 clsEventObjects.objEvent = new clsEvents();
 
-                Java.Lang.Runnable UpdateWebActivity = new((Action)(() =>
+                Java.Lang.Runnable UpdateWebActivity = new(() =>
                 {
                     try
                     {
@@ -94,7 +94,7 @@ namespace WELTEVIA.APP.Activity
                     {
                         clsErrorWrite.WriteLogFiles(ex2);
                     }
-                }));
+                });
 
                 // Raising OnStartWebSite posts the same runnable again, so the website activity
                 // can be reopened after startup.
@@ -107,7 +107,7 @@ namespace WELTEVIA.APP.Activity
                 // OnStartLogin is raised.
                 clsStatic.mHandler.Post(UpdateWebActivity);
 
-                Java.Lang.Runnable UpdateLoginActivity = new((Action)(() =>
+                Java.Lang.Runnable UpdateLoginActivity = new(() =>
                 {
                     try
                     {
@@ -117,7 +117,7 @@ namespace WELTEVIA.APP.Activity
                     {
                         clsErrorWrite.WriteLogFiles(ex2);
                     }
-                }));
+                });
 
                 clsEventObjects.objEvent.OnStartLogin += new clsEvents.DelStartLogin(delegate ()
                 {
@@ -203,10 +203,10 @@ namespace WELTEVIA.APP.Activity
                     clsStatic.sPassword = "";
                     clsStatic.sAdminID = "";
                 }
-                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
+                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
                 {
                     clsEventObjects.objEvent.RaiseStartWebSite();
-                }));
+                });
                 clsStatic.mHandler.Post(UpdateActivity);
 
             }
@@ -365,7 +365,7 @@ namespace WELTEVIA.APP.Activity
             try
             {
                 Java.Lang.Thread thLogin = new Java.Lang.Thread(
-                (Action)(() =>
+                () =>
                 {
                     Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
                     {
@@ -384,7 +384,7 @@ namespace WELTEVIA.APP.Activity
                     StartKeepAliveThread();
                     clsInitializeSetting.IntializeSetting(clsStatic.objDownload, this);
 
-                }));
+                });
                 thLogin.Start();
             }
             catch (Exception ex)
@@ -396,7 +396,7 @@ namespace WELTEVIA.APP.Activity
         void ObjEvents_OnSplashCompleted()
         {
             Java.Lang.Thread thLogin = new Java.Lang.Thread(
-            (Action)(() =>
+            () =>
             {
                 Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
                 {
@@ -410,7 +410,7 @@ namespace WELTEVIA.APP.Activity
                     }
                 }));
                 clsStatic.mHandler.Post(UpdateActivity);
-            }));
+            });
             thLogin.Start();
         }
 
@@ -472,7 +472,7 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                Java.Lang.Thread thLogin = new Java.Lang.Thread((Action)(() =>
+                Java.Lang.Thread thLogin = new Java.Lang.Thread(() =>
                 {
                     // The logging-off toast is skipped when IsForceClose is set when it runs. The
                     // teardown runs on the new thread, not the UI thread.
@@ -481,7 +481,7 @@ namespace WELTEVIA.APP.Activity
                     clsStatic.mHandler.Post(UpdateActivity);
                     ForciblyClosed();
 
-                }));
+                });
                 thLogin.Start();
             }
             catch (Exception ex2)
@@ -546,7 +546,7 @@ namespace WELTEVIA.APP.Activity
                 clsConnectionStatus.SetTcpSocketState((byte)clsLIBGlobalVar.LoginState.Logout);
                 CloseConnection();
 
-                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() => { if (clsStatic.IsInternetDown) { Android.Widget.Toast.MakeText(this, "Network connection not proper...", Android.Widget.ToastLength.Long).Show(); } else { clsStatic.IsForceClose = true; } }));
+                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() => { if (clsStatic.IsInternetDown) { Android.Widget.Toast.MakeText(this, "Network connection not proper...", Android.Widget.ToastLength.Long).Show(); } else { clsStatic.IsForceClose = true; } });
                 clsStatic.mHandler.Post(UpdateActivity);
             }
             catch (Exception ex2)
@@ -577,7 +577,7 @@ namespace WELTEVIA.APP.Activity
                     // kill message.
                     case (ushort)SendMessageType.Dual_Login:
                         Android.Util.Log.Info("WELTEVIA", "***Dual Login");
-                        Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() => { Android.Widget.Toast.MakeText(this, "You have logged on somewhere else.", Android.Widget.ToastLength.Long).Show(); }));
+                        Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() => { Android.Widget.Toast.MakeText(this, "You have logged on somewhere else.", Android.Widget.ToastLength.Long).Show(); });
                         clsStatic.mHandler.Post(UpdateActivity);
                         DualLoginOrKillApp();
                         break;
@@ -716,7 +716,7 @@ namespace WELTEVIA.APP.Activity
 
             if (lst.Count() > 0)
             {
-                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
+                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
                 {
                     try
                     {
@@ -744,7 +744,7 @@ namespace WELTEVIA.APP.Activity
                     {
                         clsErrorWrite.WriteLogFiles(ex);
                     }
-                }));
+                });
                 clsStatic.mHandler.Post(UpdateActivity);
             }
         }
@@ -787,7 +787,7 @@ namespace WELTEVIA.APP.Activity
                             }
                             else
                             {
-                                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
+                                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
                                 {
                                     try
                                     {
@@ -797,7 +797,7 @@ namespace WELTEVIA.APP.Activity
                                         clsLIBGlobalVar.objTcpSocket.Send(objActivity.bKeepAlivePacketEndUser, clsLIBGlobalVar.objTcpState);
                                     }
                                     catch { }
-                                }));
+                                });
                                 clsStatic.mHandler.Post(UpdateActivity);
                                 Java.Lang.Thread.Sleep(7 * 1000); //7 Sec
                             }

@@ -57,7 +57,7 @@ namespace WELTEVIA.APP.Activity
                 lstGridRowValues = LoadWorkSpace();
 
                 objListAdaptor = new MarketWatchAdapter(Context, lstGridRowValues);
-                ((AndroidX.Core.View.IMenuHost)RequireActivity()).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
+                RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
                 lstViewMarketWatch = view.FindViewById<ListView>(Resource.Id.MarketWatchList);
                 lstViewMarketWatch.Adapter = objListAdaptor;

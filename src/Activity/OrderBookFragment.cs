@@ -287,7 +287,7 @@ namespace WELTEVIA.APP.Activity
                         StructureDataType.OrderCacelationReq objReq = new StructureDataType.OrderCacelationReq();
                         objReq.structMessageHeader.shMessageCode = (ushort)enumMessageCode.OrderCacelationUpdate;
                         objReq.structMessageHeader.shMessageSize = (ushort)Marshal.SizeOf(objReq);
-                        objReq.ulOrderNo = Convert.ToUInt64(iEditOrderNo);
+                        objReq.ulOrderNo = iEditOrderNo;
                         if (clsLIBGlobalVar.objTcpState.wSocket != null && clsLIBGlobalVar.objTcpState.wSocket.Connected)
                         {
                             clsLIBGlobalVar.objTcpSocket.Send(objReq, clsLIBGlobalVar.objTcpState);
@@ -695,7 +695,7 @@ namespace WELTEVIA.APP.Activity
                 objGridRowAdapter.iRowPos = -1;
                 NotifyHeaderChanged();
                 NotifyGridRowChanged(); ;
-                ((AndroidX.AppCompat.App.AlertDialog)((IDialogInterface)sender)).Cancel();
+                ((AndroidX.AppCompat.App.AlertDialog)sender).Cancel();
             }
             catch (Exception ex)
             {

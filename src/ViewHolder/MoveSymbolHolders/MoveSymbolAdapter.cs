@@ -26,7 +26,7 @@ namespace WELTEVIA.APP.ViewHolder.MoveSymbolHolders
 		{
 			context = cont;
 			lstSymbol = objMoveSymbol;
-			l_Inflater = (LayoutInflater)LayoutInflater.From(context);
+			l_Inflater = LayoutInflater.From(context);
 
 		}
 

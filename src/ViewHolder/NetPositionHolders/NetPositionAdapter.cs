@@ -46,7 +46,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
             lstTrades = results;
             contex = cont.Activity.BaseContext;
             frgNetPosition = cont;
-            l_Inflater = (LayoutInflater)LayoutInflater.From(contex);
+            l_Inflater = LayoutInflater.From(contex);
             objPaintTask = new PaintTask(this);
         }
 

@@ -40,10 +40,9 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
         public NewsAdapter(NewsActivity cont, List<clsNewsBind> results)
         {
             lstTrades = results;
-            // Every Activity is a ContextWrapper, so this cast always succeeds.
-            contex = (cont as ContextWrapper).BaseContext;
+            contex = cont.BaseContext;
             frgNews = cont;
-            l_Inflater = (LayoutInflater)LayoutInflater.From(contex);
+            l_Inflater = LayoutInflater.From(contex);
             objPaintTask = new PaintTask(this);
         }
         public override View GetView(int position, View convertView, ViewGroup parent)

@@ -46,7 +46,7 @@ namespace WELTEVIA.APP.ViewHolder.OrderBookHolders
             lstOrders = results;
             contex = cont.Activity.BaseContext;
             frgOrderBook = cont;
-            l_Inflater = (LayoutInflater)LayoutInflater.From(contex);
+            l_Inflater = LayoutInflater.From(contex);
         }
         public override View GetView(int position, View convertView, ViewGroup parent)
         {

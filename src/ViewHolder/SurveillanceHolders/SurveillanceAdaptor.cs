@@ -65,7 +65,7 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
             lstTrades = results;
             contex = cont.Activity.BaseContext;
             frgSurveillance = cont;
-            l_Inflater = (LayoutInflater)LayoutInflater.From(contex);
+            l_Inflater = LayoutInflater.From(contex);
             objPaintTask = new PaintTask(this);
         }
         public override View GetView(int position, View convertView, ViewGroup parent)
