@@ -173,7 +173,6 @@ namespace WELTEVIA.APP.Activity
             lstDir.Clear();
             objAdapter.NotifyDataSetChanged();
 
-            List<ExplorerItem> dirs2 = new List<ExplorerItem>();
             try
             {
                 // Each subfolder has its own try so one unreadable folder is skipped without

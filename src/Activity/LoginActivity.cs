@@ -186,11 +186,10 @@ namespace WELTEVIA.APP.Activity
                 }
                 else if (tskLogin.IsCompleted)
                 {
-                    var t = tskLogin.ContinueWith((tsk1) =>
+                    tskLogin = tskLogin.ContinueWith((tsk1) =>
                     {
                         LoginRequestThread();
                     }, ctsLogin.Token);
-                    tskLogin = t;
                 }
             }
             catch (System.Threading.ThreadStateException ex)
@@ -526,7 +525,6 @@ namespace WELTEVIA.APP.Activity
             }
             catch (Exception ex)
             {
-                string sMsg = ex.Message;
             }
             return objTcpState;
         }

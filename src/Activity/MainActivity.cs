@@ -711,8 +711,7 @@ namespace WELTEVIA.APP.Activity
         /// </summary>
         void SurveillanceDownload(byte[] bReceivePacket)
         {
-            byte[] bPkt = clsStructOperation.GetDynamicDataBytes(bReceivePacket);
-            List<clsTrialBalance> lst = JsonClone.Deserialize<List<clsTrialBalance>>(bPkt);
+            List<clsTrialBalance> lst = JsonClone.Deserialize<List<clsTrialBalance>>(clsStructOperation.GetDynamicDataBytes(bReceivePacket));
 
             if (lst.Count() > 0)
             {

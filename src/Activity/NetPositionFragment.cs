@@ -601,8 +601,7 @@ namespace WELTEVIA.APP.Activity
                     }
                     // Each public property name on clsNetPositionHeaderHolder is used both as the
                     // column key and as the header text.
-                    PropertyInfo[] properties = new clsNetPositionHeaderHolder().GetType().GetProperties();
-                    foreach (var item in properties)
+                    foreach (var item in new clsNetPositionHeaderHolder().GetType().GetProperties())
                     {
                         GetTextViewByColIndex(objNetPositionHolder, item.Name, item.Name, true);
                     }

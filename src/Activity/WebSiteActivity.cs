@@ -389,8 +389,7 @@ namespace WELTEVIA.APP.Activity
             // Bytes are divided down to whole MB with integer division, then to GB as a double.
             // For example, 3,900,000,000 bytes gives 3719 MB, then 3.63. The "##.##" format prints
             // nothing for values under 1.
-            var totalMem = string.Format("{0:##.##}", Convert.ToDouble(memInfo.TotalMem / 1024 / 1024) / 1024) + "#" + string.Format("{0:##.##}", Convert.ToDouble(memInfo.AvailMem / 1024 / 1024) / 1024);
-            return totalMem.ToString();
+            return string.Format("{0:##.##}", Convert.ToDouble(memInfo.TotalMem / 1024 / 1024) / 1024) + "#" + string.Format("{0:##.##}", Convert.ToDouble(memInfo.AvailMem / 1024 / 1024) / 1024);
         }
 
         bool doubleBackToExitPressedOnce = false;
@@ -818,11 +817,10 @@ namespace WELTEVIA.APP.Activity
                 {
                     // The continuation is bound to the new token. If that token is cancelled
                     // before the previous task finishes, AliveTask is not run.
-                    var t = tskAlive.ContinueWith(tsk1 =>
+                    tskAlive = tskAlive.ContinueWith(tsk1 =>
                     {
                         AliveTask();
                     }, ctsAlive.Token);
-                    tskAlive = t;
                 }
             }
             catch (ThreadStateException ex)

@@ -168,8 +168,7 @@ namespace WELTEVIA.APP.Classes
             {
                 // Picks the entry with the latest StartDate on or before today by MySystemTime.
                 // Returns null if none has started yet.
-                var ret = clsStatic.lstLotDesc.Where(c => c.Symbol == sSymbol && c.StartDate <= MySystemTime.DateTime.Date).OrderByDescending(c => c.StartDate).FirstOrDefault();
-                return ret;
+                return clsStatic.lstLotDesc.Where(c => c.Symbol == sSymbol && c.StartDate <= MySystemTime.DateTime.Date).OrderByDescending(c => c.StartDate).FirstOrDefault();
             }
         }
     }

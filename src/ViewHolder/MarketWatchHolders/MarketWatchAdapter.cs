@@ -571,8 +571,7 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
 
         public Java.Lang.Object[] NewArray(int size)
         {
-            MarketWatchAdapter[] value = new MarketWatchAdapter[size];
-            return value;
+            return new MarketWatchAdapter[size];
         }
     }
 }

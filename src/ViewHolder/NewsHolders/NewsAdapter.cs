@@ -198,8 +198,7 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
             {
                 try
                 {
-                    var xd =Convert.ToDateTime(y.Time);
-                    return xd.CompareTo(Convert.ToDateTime(x.Time));
+                    return Convert.ToDateTime(y.Time).CompareTo(Convert.ToDateTime(x.Time));
                 }
                 catch (Exception ex)
                 {
