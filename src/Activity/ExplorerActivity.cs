@@ -54,7 +54,7 @@ namespace WELTEVIA.APP.Activity
                 currentDir = Android.OS.Environment.ExternalStorageDirectory;
                 LoadDirectories(currentDir);
 
-                lstViewFileExplorer.ItemClick += LstViewFileChooser_ItemClick;
+                lstViewFileExplorer.ItemClick += LstViewFileExplorer_ItemClick;
 
 
                 // Before Android 13 the back press goes through the dispatcher tied to this
@@ -96,7 +96,7 @@ namespace WELTEVIA.APP.Activity
             }
             return base.OnOptionsItemSelected(item);
         }
-        private void LstViewFileChooser_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        private void LstViewFileExplorer_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
             try
             {
@@ -118,18 +118,18 @@ namespace WELTEVIA.APP.Activity
         private void DirectiorySelected()
         {
 
-            Intent intent1 = new Intent();
+            Intent intent = new Intent();
             // The chosen path is returned under the "GetPath" extra with Result.Ok, so callers
             // must read that key.
-            intent1.PutExtra("GetPath", currentDir.ToString());
-            SetResult(Result.Ok, intent1);
+            intent.PutExtra("GetPath", currentDir.ToString());
+            SetResult(Result.Ok, intent);
             Finish();
         }
         public override void Finish()
         {
             // Unhooks the click handler before finishing so no navigation runs while the activity
             // closes.
-            lstViewFileExplorer.ItemClick -= LstViewFileChooser_ItemClick;
+            lstViewFileExplorer.ItemClick -= LstViewFileExplorer_ItemClick;
             base.Finish();
 
         }
@@ -181,15 +181,15 @@ namespace WELTEVIA.APP.Activity
                 {
                     try
                     {
-                        DirectoryInfo f2 = new DirectoryInfo(dir);
-                        // Only immediate subfolders are counted, not files. A folder holding 3
-                        // folders and 10 files shows "3 items".
-                        DirectoryInfo[] files = f2.GetDirectories("*.*", System.IO.SearchOption.TopDirectoryOnly);
+                        DirectoryInfo dirInfo = new DirectoryInfo(dir);
+                        // Only immediate subfolders are counted, not subDirs. A folder holding 3
+                        // folders and 10 subDirs shows "3 items".
+                        DirectoryInfo[] subDirs = dirInfo.GetDirectories("*.*", System.IO.SearchOption.TopDirectoryOnly);
 
                         int count = 0;
-                        if ((files != null))
+                        if ((subDirs != null))
                         {
-                            count = files.Length;
+                            count = subDirs.Length;
                         }
                         else
                         {
@@ -209,7 +209,7 @@ namespace WELTEVIA.APP.Activity
 
                         // The "directory_icon" image key is what the item click handler checks to
                         // decide a row is navigable.
-                        lstDir.Add(new ExplorerItem(f2.Name, strCount, f2.LastWriteTime.ToShortTimeString().ToString(), f2.FullName, "directory_icon", 0));
+                        lstDir.Add(new ExplorerItem(dirInfo.Name, strCount, dirInfo.LastWriteTime.ToShortTimeString(), dirInfo.FullName, "directory_icon", 0));
 
 
                     }

@@ -236,13 +236,13 @@ namespace WELTEVIA.APP.Activity
                     objTcpSocket.SyncSocketConnected(ltcpState);
                     if (isForgotPassord)
                     {
-                        StructureDataType.ResetPasswordSMS Logon;
-                        Logon = new StructureDataType.ResetPasswordSMS();
-                        Logon.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(Logon));
-                        Logon.structMessageHeader.shMessageCode = (ushort)enumMessageCode.ResetPasswordSMS;
-                        Logon.iUserID = clsStatic.iUserID;
-                        Logon.sMobileNo = sMobile.ToString();
-                        objTcpSocket.Send(Logon, ltcpState);
+                        StructureDataType.ResetPasswordSMS objResetPasswordSMS;
+                        objResetPasswordSMS = new StructureDataType.ResetPasswordSMS();
+                        objResetPasswordSMS.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(objResetPasswordSMS));
+                        objResetPasswordSMS.structMessageHeader.shMessageCode = (ushort)enumMessageCode.ResetPasswordSMS;
+                        objResetPasswordSMS.iUserID = clsStatic.iUserID;
+                        objResetPasswordSMS.sMobileNo = sMobile.ToString();
+                        objTcpSocket.Send(objResetPasswordSMS, ltcpState);
                         return;
                     }
                     SetMessage("Waiting for response....");
@@ -262,15 +262,15 @@ namespace WELTEVIA.APP.Activity
 
                     SetMessage("Varifiying user details....");
 
-                    StructureDataType.LogonRequestClient Logon1;
-                    Logon1 = new StructureDataType.LogonRequestClient();
-                    Logon1.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(Logon1));
-                    Logon1.structMessageHeader.shMessageCode = (ushort)enumMessageCode.LogonRequest;
-                    Logon1.iUserID = clsStatic.iUserID;
-                    Logon1.sPassword = clsStatic.sPassword;
-                    Logon1.sAdminID = clsStatic.sAdminID;
-                    Logon1.fApplicationVersion = Single.Parse(UPDATER_APP_VERSION.ToString());
-                    Logon1.iAppType = 2;
+                    StructureDataType.LogonRequestClient objLogonRequest;
+                    objLogonRequest = new StructureDataType.LogonRequestClient();
+                    objLogonRequest.structMessageHeader.shMessageSize = Convert.ToUInt16(Marshal.SizeOf(objLogonRequest));
+                    objLogonRequest.structMessageHeader.shMessageCode = (ushort)enumMessageCode.LogonRequest;
+                    objLogonRequest.iUserID = clsStatic.iUserID;
+                    objLogonRequest.sPassword = clsStatic.sPassword;
+                    objLogonRequest.sAdminID = clsStatic.sAdminID;
+                    objLogonRequest.fApplicationVersion = UPDATER_APP_VERSION;
+                    objLogonRequest.iAppType = 2;
                     string cpuType = "";
                     try
                     {
@@ -298,10 +298,10 @@ namespace WELTEVIA.APP.Activity
                         info = PackageManager.GetPackageInfo(PackageName, Android.Content.PM.PackageManager.PackageInfoFlags.Of(0));
                     }
                     var versionNum = AndroidX.Core.Content.PM.PackageInfoCompat.GetLongVersionCode(info);
-                    Logon1.sDeviceInfo = UPDATER_APP_VERSION.ToString() + "#" + versionNum.ToString() + "#" + Build.VERSION.Release
+                    objLogonRequest.sDeviceInfo = UPDATER_APP_VERSION.ToString() + "#" + versionNum.ToString() + "#" + Build.VERSION.Release
                         + "#" + Build.Brand + "#" + Build.Model + "#" + cpuType + "#" + GeMemoryInfo();
                     dtLoginSend = DateTime.Now;
-                    objTcpSocket.Send(Logon1, ltcpState);
+                    objTcpSocket.Send(objLogonRequest, ltcpState);
                 }                
             }
             catch (Exception ex)
@@ -453,18 +453,18 @@ namespace WELTEVIA.APP.Activity
                             }
                         }
 
-                        string strmess1 = "Link Server After  ";
+                        string strmess = "Link Server After  ";
                         foreach (var ipaddress in sLinkServrArrList)
                         {
-                            strmess1 += "   " + ipaddress;
+                            strmess += "   " + ipaddress;
                         }
-                        Android.Util.Log.Info("WELTEVIA", strmess1);
-                        strmess1 = "IP From Internet   ";
+                        Android.Util.Log.Info("WELTEVIA", strmess);
+                        strmess = "IP From Internet   ";
                         foreach (var ipaddress in sDataServrArrList)
                         {
-                            strmess1 += "   " + ipaddress;
+                            strmess += "   " + ipaddress;
                         }
-                        Android.Util.Log.Info("WELTEVIA", strmess1);
+                        Android.Util.Log.Info("WELTEVIA", strmess);
                     }
                 }
                 Android.Util.Log.Info("WELTEVIA", "End validation");
@@ -569,17 +569,17 @@ namespace WELTEVIA.APP.Activity
                 {
                   
                     clsStatic.objLogonResponseClient = objLogonResClient;
-                    TimeSpan ts1 = DateTime.Now - dtLoginSend;
-                    MySystemTime.DateTime = clsLIBFunction.SecondToDateTime(objLogonResClient.iLoginTime).AddMilliseconds(ts1.TotalMilliseconds);
+                    TimeSpan ts = DateTime.Now - dtLoginSend;
+                    MySystemTime.DateTime = clsLIBFunction.SecondToDateTime(objLogonResClient.iLoginTime).AddMilliseconds(ts.TotalMilliseconds);
 
-                    int sNewVersion = Convert.ToInt32(objLogonResClient.fAppVersion.ToString());
-                    if (sNewVersion > UPDATER_APP_VERSION)
+                    int iNewVersion = Convert.ToInt32(objLogonResClient.fAppVersion.ToString());
+                    if (iNewVersion > UPDATER_APP_VERSION)
                     {
                         Java.Lang.Runnable rn2 = new Java.Lang.Runnable(() =>
                         {
                             try
                             {
-                                Android.Util.Log.Info("WELTEVIA", "***New Version " + sNewVersion.ToString());
+                                Android.Util.Log.Info("WELTEVIA", "***New Version " + iNewVersion.ToString());
                                 AlertDialog msg = clsCommon.GetMessageBox(this, "Update", "Your QUADELIO Spot version has been too old. You must update to continue.");
                                 msg.SetButton((int)DialogButtonType.Positive, "OK", (b, c) =>
                                 {
@@ -596,20 +596,20 @@ namespace WELTEVIA.APP.Activity
                             }
                         });
                         clsStatic.mHandler.Post(rn2);
-                        Android.Util.Log.Info("WELTEVIA", "***Version " + sNewVersion.ToString());
+                        Android.Util.Log.Info("WELTEVIA", "***Version " + iNewVersion.ToString());
                         return;
                     }
-                    int DL = Convert.ToInt32(objLogonResClient.shDaysLeft);
-                    if (DL >= 0 && DL < 6)
+                    int iDaysLeft = objLogonResClient.shDaysLeft;
+                    if (iDaysLeft >= 0 && iDaysLeft < 6)
                     {
                         string mess = "";
-                        if (DL == 0)
+                        if (iDaysLeft == 0)
                         {
                             mess = "Your account will expire today. To renew account please contact to vendor.";
                         }
                         else
                         {
-                            mess = "Your account is going to expire after " + DL.ToString() + " day(s).";
+                            mess = "Your account is going to expire after " + iDaysLeft.ToString() + " day(s).";
                         }
                         Java.Lang.Runnable rn2 = new Java.Lang.Runnable(() =>
                         {
@@ -714,11 +714,11 @@ namespace WELTEVIA.APP.Activity
                 dialog.SetContentView(Resource.Layout.reset_password);
                 dialog.SetCancelable(false);
 
-                Button btnTui = ResetView.FindViewById<Button>(Resource.Id.txtresetOk);
+                Button btnOk = ResetView.FindViewById<Button>(Resource.Id.txtresetOk);
                 Button btnClose = ResetView.FindViewById<Button>(Resource.Id.txtresetClose);
                 EditText txtUserName = ResetView.FindViewById<EditText>(Resource.Id.txtUserNameOrAddress);
                 EditText txtMobile = ResetView.FindViewById<EditText>(Resource.Id.txtMobile);
-                btnTui.Click += (b, c) =>
+                btnOk.Click += (b, c) =>
                 {
                     txtUserName.Error = null;
                     txtMobile.Error = null;
@@ -807,10 +807,10 @@ namespace WELTEVIA.APP.Activity
 
                 dialog.SetCancelable(false);
 
-                Button btnTui = dialog.FindViewById<Button>(Resource.Id.btnChangePasswordOk);
+                Button btnOk = dialog.FindViewById<Button>(Resource.Id.btnChangePasswordOk);
                 EditText txtNewResetPassword = dialog.FindViewById<EditText>(Resource.Id.txtNewResetPassword);
                 EditText txtConfirmResetPassword = dialog.FindViewById<EditText>(Resource.Id.txtConfirmResetPassword);
-                btnTui.Click += (b, c) =>
+                btnOk.Click += (b, c) =>
                 {
                     txtNewResetPassword.Error = null;
                     txtConfirmResetPassword.Error = null;

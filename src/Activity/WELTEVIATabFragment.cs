@@ -106,7 +106,7 @@ namespace WELTEVIA.APP.Activity
             }
             // Posted to the handler so the mediator attaches and tabs get custom views after the
             // view is returned and laid out.
-            Java.Lang.Runnable r12 = new Java.Lang.Runnable(() =>
+            Java.Lang.Runnable rnAttachTabs = new Java.Lang.Runnable(() =>
             {
                 try
                 {
@@ -129,7 +129,7 @@ namespace WELTEVIA.APP.Activity
                 }
             });
             // The posted work runs later; the pager setup below is in place before it executes.
-            clsStatic.mHandler.Post(r12);
+            clsStatic.mHandler.Post(rnAttachTabs);
             pager.Orientation = ViewPager2.OrientationHorizontal;
             // With a limit of 4, all five pages stay alive on either side of the current one, so
             // swiping does not recreate fragments.
@@ -170,9 +170,9 @@ namespace WELTEVIA.APP.Activity
             {
                 this.activity = activity;
             }
-            public void OnConfigureTab(TabLayout.Tab p0, int p1)
+            public void OnConfigureTab(TabLayout.Tab tab, int position)
             {
-                p0.SetText(lstTabPageTitles[p1]);
+                tab.SetText(lstTabPageTitles[position]);
             }
         }
 

@@ -304,7 +304,7 @@ namespace WELTEVIA.APP.Activity
             
             Button btnPoweredByText = FindViewById<Button>(Resource.Id.lblFSTPLinWeb);
             Button btnNews = FindViewById<Button>(Resource.Id.btnNews_web);
-            ImageView imgN = FindViewById<ImageView>(Resource.Id.imgNews_web);
+            ImageView imgNews = FindViewById<ImageView>(Resource.Id.imgNews_web);
             btnNews.Click += (b, c) =>
             {
                 Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse("https://jeweller.example/news.aspx"));
@@ -312,12 +312,12 @@ namespace WELTEVIA.APP.Activity
             };
 
             btnPoweredByText.Click += BtnPoweredBy_Click;
-            imgN.Click += BtnPoweredBy_Click;
+            imgNews.Click += BtnPoweredBy_Click;
 
             Button btnLogin = FindViewById<Button>(Resource.Id.btnLogin_web);
-            ImageView imgL = FindViewById<ImageView>(Resource.Id.imgLogin_web);
+            ImageView imgLogin = FindViewById<ImageView>(Resource.Id.imgLogin_web);
             btnLogin.Click += BtnLogin_Click;
-            imgL.Click += BtnLogin_Click;
+            imgLogin.Click += BtnLogin_Click;
 
 
             Button btnPhone1 = FindViewById<Button>(Resource.Id.btnPhone1_web);
@@ -497,7 +497,7 @@ namespace WELTEVIA.APP.Activity
                 // Initial Head Line
                 var sTxt = arrNewsHeadline[iNewsCnt];
 
-                Runnable runnableGetLiveRate = new Runnable(() =>
+                Runnable runnableStartBlinking = new Runnable(() =>
                 {
                     try
                     {
@@ -525,7 +525,7 @@ namespace WELTEVIA.APP.Activity
                     }
                 });
 
-                clsStatic.mHandler.Post(runnableGetLiveRate);
+                clsStatic.mHandler.Post(runnableStartBlinking);
             }
             catch (Exception ex) { }
         }
@@ -539,7 +539,7 @@ namespace WELTEVIA.APP.Activity
                 // lblNewsLastUpdate, not a headline.
                 arrNewsHeadline = sNews.Split(new string[] { "###" }, StringSplitOptions.None);
 
-                Runnable runnableGetLiveRate = new Runnable(() =>
+                Runnable runnableShowHeadlines = new Runnable(() =>
                 {
                     try
                     {
@@ -554,7 +554,7 @@ namespace WELTEVIA.APP.Activity
                     }
                 });
 
-                clsStatic.mHandler.Post(runnableGetLiveRate);
+                clsStatic.mHandler.Post(runnableShowHeadlines);
             }
             catch (Exception ex)
             {
@@ -567,7 +567,7 @@ namespace WELTEVIA.APP.Activity
             // With one element there is nothing to rotate, and the label keeps its text.
             if (arrNewsHeadline.Length > 1)
             {
-                Runnable runnableGetLiveRate = new Runnable(() =>
+                Runnable runnableNextHeadline = new Runnable(() =>
                 {
                     try
                     {
@@ -585,7 +585,7 @@ namespace WELTEVIA.APP.Activity
                     }
                 });
 
-                clsStatic.mHandler.Post(runnableGetLiveRate);
+                clsStatic.mHandler.Post(runnableNextHeadline);
             }
         }
 

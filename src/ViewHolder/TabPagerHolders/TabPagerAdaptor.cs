@@ -84,9 +84,9 @@ namespace WELTEVIA.APP.ViewHolder.TabPagerHolders
             // Reached only for a position outside 0 to 4.
             return null;
         }
-        public override AndroidX.Fragment.App.Fragment CreateFragment(int p0)
+        public override AndroidX.Fragment.App.Fragment CreateFragment(int position)
         {
-            return GetItem(p0);
+            return GetItem(position);
         }
 
         public int Count
