@@ -367,7 +367,7 @@ namespace WELTEVIA.APP.Activity
                 Java.Lang.Thread thLogin = new Java.Lang.Thread(
                 () =>
                 {
-                    Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
+                    Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
                     {
                         try
                         {
@@ -377,7 +377,7 @@ namespace WELTEVIA.APP.Activity
                         {
                             clsErrorWrite.WriteLogFiles(ex2);
                         }
-                    }));
+                    });
                     clsStatic.mHandler.Post(UpdateActivity);
 
                     clsStatic.objDownload.IsCompleted = false;
@@ -398,7 +398,7 @@ namespace WELTEVIA.APP.Activity
             Java.Lang.Thread thLogin = new Java.Lang.Thread(
             () =>
             {
-                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
+                Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
                 {
                     try
                     {
@@ -408,7 +408,7 @@ namespace WELTEVIA.APP.Activity
                     {
                         clsErrorWrite.WriteLogFiles(ex2);
                     }
-                }));
+                });
                 clsStatic.mHandler.Post(UpdateActivity);
             });
             thLogin.Start();
@@ -476,8 +476,8 @@ namespace WELTEVIA.APP.Activity
                 {
                     // The logging-off toast is skipped when IsForceClose is set when it runs. The
                     // teardown runs on the new thread, not the UI thread.
-                    Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable((Action)(() =>
-                    { if (!clsStatic.IsForceClose) { Android.Widget.Toast.MakeText(this, "Logging Off Please Wait...", Android.Widget.ToastLength.Long).Show(); } }));
+                    Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
+                    { if (!clsStatic.IsForceClose) { Android.Widget.Toast.MakeText(this, "Logging Off Please Wait...", Android.Widget.ToastLength.Long).Show(); } });
                     clsStatic.mHandler.Post(UpdateActivity);
                     ForciblyClosed();
 
