@@ -399,13 +399,13 @@ namespace WELTEVIA.APP.Activity
                 ushort fixedDataSize = (ushort)Marshal.SizeOf(objStruct);
                 byte[] objFixedDataPart = new byte[fixedDataSize];
                 Array.Copy(bReceivePacket, objFixedDataPart, fixedDataSize);
-                GCHandle gch_1 = GCHandle.Alloc(objFixedDataPart, GCHandleType.Pinned);
-                objStruct = (AddChangeSpotSymbol)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(AddChangeSpotSymbol));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc(objFixedDataPart, GCHandleType.Pinned);
+                objStruct = (AddChangeSpotSymbol)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(AddChangeSpotSymbol));
+                gch.Free();
 
                 string strData = clsStructOperation.GetDynamicDataString(bReceivePacket, objFixedDataPart, fixedDataSize, objStruct.iDynamicDataLength);
-                DataSet dsNetPosition = new System.Data.DataSet();
-                dsNetPosition.ReadXml(new System.IO.StringReader(strData));
+                DataSet dsSymbolInfo = new System.Data.DataSet();
+                dsSymbolInfo.ReadXml(new System.IO.StringReader(strData));
 
                 WELTEVIA.APP.DataHolder.clsSpotSymbolHolder objSelected;
                 // A symbol the app does not hold yet is added, then filled from the message like a known one.
@@ -465,13 +465,13 @@ namespace WELTEVIA.APP.Activity
                 {
                     clsStatic.lstLotDesc.Remove(item);
                 }
-                foreach (DataRow dr in dsNetPosition.Tables["dt"].Rows)
+                foreach (DataRow dr in dsSymbolInfo.Tables["dt"].Rows)
                 {
                     clsStatic.lstLotDesc.Add(new WELTEVIA.APP.DataHolder.clsLotDescription() { Symbol = objSelected.Symbol, StartDate = Convert.ToDateTime(dr["SD"].ToString()), LotSize = Convert.ToInt16(dr["LSD"].ToString()), LotSizeUnit = dr["LSU"].ToString(), PriceQuo = Convert.ToInt16(dr["PQ"]), PriceQuoUnit = dr["PQU"].ToString() });
                 }
 
 
-                foreach (DataRow dr in dsNetPosition.Tables["dtSes"].Rows)
+                foreach (DataRow dr in dsSymbolInfo.Tables["dtSes"].Rows)
                 {
                     WELTEVIA.APP.DataHolder.clsSymbolTradingSessionHolder objSess = new WELTEVIA.APP.DataHolder.clsSymbolTradingSessionHolder() { Symbol = objSelected.Symbol, Day = Convert.ToInt16(dr["Day"].ToString()), IsStarted = Convert.ToBoolean(Convert.ToInt16(dr["IsStart"].ToString())), StartTime = Convert.ToDateTime(dr["ST"].ToString()), EndTime = Convert.ToDateTime(dr["ET"].ToString()) };
                     clsStatic.cDictSymbolTradingSession.AddOrUpdate(clsLIBFunction.BuildKey(objSelected.Symbol, dr["Day"]), objSess, (key, val) =>
@@ -502,21 +502,21 @@ namespace WELTEVIA.APP.Activity
                 ushort fixedDataSize = (ushort)Marshal.SizeOf(objStruct);
                 byte[] objFixedDataPart = new byte[fixedDataSize];
                 Array.Copy(bReceivePacket, objFixedDataPart, fixedDataSize);
-                GCHandle gch_1 = GCHandle.Alloc(objFixedDataPart, GCHandleType.Pinned);
-                objStruct = (UpdateBrokerage)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(UpdateBrokerage));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc(objFixedDataPart, GCHandleType.Pinned);
+                objStruct = (UpdateBrokerage)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(UpdateBrokerage));
+                gch.Free();
 
                 string strData = clsStructOperation.GetDynamicDataString(bReceivePacket, objFixedDataPart, fixedDataSize, objStruct.iBrokerageLength);
-                DataSet dsNetPosition = new System.Data.DataSet();
-                dsNetPosition.ReadXml(new System.IO.StringReader(strData));
+                DataSet dsBrokerage = new System.Data.DataSet();
+                dsBrokerage.ReadXml(new System.IO.StringReader(strData));
 
                 string sSymbol = clsCommon.GetSpotSymbolName(objStruct.iSymbolID);
-                List<WELTEVIA.APP.DataHolder.clsBrokerageHolder> objListNP = clsStatic.lstBrokerage.Where(c => c.Symbol == sSymbol).ToList();
-                foreach (var item in objListNP)
+                List<WELTEVIA.APP.DataHolder.clsBrokerageHolder> objListBrokerage = clsStatic.lstBrokerage.Where(c => c.Symbol == sSymbol).ToList();
+                foreach (var item in objListBrokerage)
                 {
                     WELTEVIA.APP.Classes.clsStatic.lstBrokerage.Remove(item);
                 }
-                foreach (DataRow dr in dsNetPosition.Tables[0].Rows)
+                foreach (DataRow dr in dsBrokerage.Tables[0].Rows)
                 {
                     WELTEVIA.APP.Classes.clsStatic.lstBrokerage.Add(new WELTEVIA.APP.DataHolder.clsBrokerageHolder() { Symbol = sSymbol, BrokerageType = Convert.ToChar(dr["BT"]), TradeType = Convert.ToChar(dr["TT"]), StartDate = Convert.ToDateTime(dr["SD"]), Amount = Convert.ToDouble(dr["AM"].ToString()) });
                 }
@@ -601,9 +601,9 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                GCHandle gch_2 = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
-                TradingAlertNotificationClient objStruct = (TradingAlertNotificationClient)Marshal.PtrToStructure(gch_2.AddrOfPinnedObject(), typeof(TradingAlertNotificationClient));
-                gch_2.Free();
+                GCHandle gch = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
+                TradingAlertNotificationClient objStruct = (TradingAlertNotificationClient)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(TradingAlertNotificationClient));
+                gch.Free();
                 if (objStruct.shAlertType == Convert.ToUInt16(WELTEVIACommonLIB.AlertType.Email))
                 {
                     clsStatic.objLogonResponseClient.bIsEmailAlertAllowed = objStruct.bValue;
@@ -627,9 +627,9 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                GCHandle gch_2 = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
-                TradingAlertNotificationClient objStruct = (TradingAlertNotificationClient)Marshal.PtrToStructure(gch_2.AddrOfPinnedObject(), typeof(TradingAlertNotificationClient));
-                gch_2.Free();
+                GCHandle gch = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
+                TradingAlertNotificationClient objStruct = (TradingAlertNotificationClient)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(TradingAlertNotificationClient));
+                gch.Free();
                 if (objStruct.shAlertType == Convert.ToUInt16(WELTEVIACommonLIB.AlertType.Email))
                 {
                     clsStatic.objLogonResponseClient.bIsEmailAlertOn = objStruct.bValue;
@@ -693,9 +693,9 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                GCHandle gch_1 = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
-                EditTradeRes objStruct = (EditTradeRes)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(EditTradeRes));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
+                EditTradeRes objStruct = (EditTradeRes)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(EditTradeRes));
+                gch.Free();
 
                 if (iMsgCode == (ushort)enumMessageCode.DeleteTrade)
                 {
@@ -754,9 +754,9 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                GCHandle gch_1 = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
-                EditOrderEntryRes objStruct = (EditOrderEntryRes)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(EditOrderEntryRes));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
+                EditOrderEntryRes objStruct = (EditOrderEntryRes)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(EditOrderEntryRes));
+                gch.Free();
                 WELTEVIA.APP.DataHolder.clsOrderEntryHolder objOrder;
                 if (WELTEVIA.APP.Classes.clsStatic.cDictOrderBook.TryGetValue(objStruct.ulOrderNo, out objOrder))
                 {
@@ -806,9 +806,9 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                GCHandle gch_1 = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
-                OrderCacelationRes objStruct = (OrderCacelationRes)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(OrderCacelationRes));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
+                OrderCacelationRes objStruct = (OrderCacelationRes)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(OrderCacelationRes));
+                gch.Free();
 
                 WELTEVIA.APP.DataHolder.clsOrderEntryHolder objOrder;
                 if (WELTEVIA.APP.Classes.clsStatic.cDictOrderBook.TryGetValue(objStruct.ulOrderNo, out objOrder))
@@ -837,9 +837,9 @@ namespace WELTEVIA.APP.Activity
             WELTEVIA.APP.DataHolder.clsTradeEntryHolder objTrade = null;
             try
             {
-                GCHandle gch_1 = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
-                TradeEntryResponse objStruct = (TradeEntryResponse)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(TradeEntryResponse));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
+                TradeEntryResponse objStruct = (TradeEntryResponse)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(TradeEntryResponse));
+                gch.Free();
 
                 if (!WELTEVIA.APP.Classes.clsStatic.cDictTradeBook.ContainsKey(objStruct.ulOrderNo))
                 {
@@ -932,9 +932,9 @@ namespace WELTEVIA.APP.Activity
             try
             {
 
-                GCHandle gch_1 = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
-                OrderEntryResponse objStruct = (OrderEntryResponse)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(OrderEntryResponse));
-                gch_1.Free();
+                GCHandle gch = GCHandle.Alloc((byte[])obj, GCHandleType.Pinned);
+                OrderEntryResponse objStruct = (OrderEntryResponse)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(OrderEntryResponse));
+                gch.Free();
 
                 WELTEVIA.APP.DataHolder.clsOrderEntryHolder objOrder;
                 if (WELTEVIA.APP.Classes.clsStatic.cDictOrderBook.TryGetValue(objStruct.ulOrderNo, out objOrder))
@@ -1074,9 +1074,9 @@ namespace WELTEVIA.APP.Activity
             {
                 if (WELTEVIAGlobalObject.clsLIBGlobalVar.CurLoginStateVar == WELTEVIAGlobalObject.clsNetworkInfo.enumLoginState.Connected)
                 {
-                    GCHandle gch_1 = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
-                    LiveRate objStruct = (LiveRate)Marshal.PtrToStructure(gch_1.AddrOfPinnedObject(), typeof(LiveRate));
-                    gch_1.Free();
+                    GCHandle gch = GCHandle.Alloc(bReceivePacket, GCHandleType.Pinned);
+                    LiveRate objStruct = (LiveRate)Marshal.PtrToStructure(gch.AddrOfPinnedObject(), typeof(LiveRate));
+                    gch.Free();
                     if (WELTEVIA.APP.Classes.clsStatic.cDictSpotSymbolNew.ContainsKey(objStruct.iSymbolID))
                     {
                         WELTEVIACommonLIB.DataHolder.clsLiveRateHolder objNew;

@@ -90,9 +90,9 @@ namespace WELTEVIA.APP.Activity
                     {
                         StartActivity(new Intent(clsStatic.contextMainActivity, typeof(WebSiteActivity)));
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        clsErrorWrite.WriteLogFiles(ex2);
+                        clsErrorWrite.WriteLogFiles(ex);
                     }
                 });
 
@@ -113,9 +113,9 @@ namespace WELTEVIA.APP.Activity
                     {
                         StartActivity(new Intent(clsStatic.contextMainActivity, typeof(LoginActivity)));
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        clsErrorWrite.WriteLogFiles(ex2);
+                        clsErrorWrite.WriteLogFiles(ex);
                     }
                 });
 
@@ -148,9 +148,9 @@ namespace WELTEVIA.APP.Activity
                 clsEventObjects.objEvent.OnSplashCompleted += new clsEvents.DelSplashCompleted(ObjEvents_OnSplashCompleted);
                 clsEventObjects.objEvent.OnFinishApp += new clsEvents.DelFinishApp(ObjEvent_OnFinishApp);
             }
-            catch (Exception eX2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(eX2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
 
@@ -210,9 +210,9 @@ namespace WELTEVIA.APP.Activity
                 clsStatic.mHandler.Post(UpdateActivity);
 
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
             // Reset outside the try so that it is cleared even when clearing the session fails.
             clsStatic.IsForceClose = false;
@@ -314,9 +314,9 @@ namespace WELTEVIA.APP.Activity
                 }
                 file.Dispose();
             }
-            catch (Exception eX2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(eX2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
 
@@ -373,9 +373,9 @@ namespace WELTEVIA.APP.Activity
                         {
                             StartActivity(new Intent(this, typeof(SplashActivity)));
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            clsErrorWrite.WriteLogFiles(ex2);
+                            clsErrorWrite.WriteLogFiles(ex);
                         }
                     });
                     clsStatic.mHandler.Post(UpdateActivity);
@@ -395,7 +395,7 @@ namespace WELTEVIA.APP.Activity
 
         void ObjEvents_OnSplashCompleted()
         {
-            Java.Lang.Thread thLogin = new Java.Lang.Thread(
+            Java.Lang.Thread thStartMDI = new Java.Lang.Thread(
             () =>
             {
                 Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() =>
@@ -404,14 +404,14 @@ namespace WELTEVIA.APP.Activity
                     {
                         StartActivity(new Intent(clsStatic.contextMainActivity, typeof(MDIActivity)));
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        clsErrorWrite.WriteLogFiles(ex2);
+                        clsErrorWrite.WriteLogFiles(ex);
                     }
                 });
                 clsStatic.mHandler.Post(UpdateActivity);
             });
-            thLogin.Start();
+            thStartMDI.Start();
         }
 
         void StartKeepAliveThread()
@@ -427,9 +427,9 @@ namespace WELTEVIA.APP.Activity
                     tskKeepAlive.ExecuteOnExecutor();
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
 
@@ -472,7 +472,7 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                Java.Lang.Thread thLogin = new Java.Lang.Thread(() =>
+                Java.Lang.Thread thLogout = new Java.Lang.Thread(() =>
                 {
                     // The logging-off toast is skipped when IsForceClose is set when it runs. The
                     // teardown runs on the new thread, not the UI thread.
@@ -482,11 +482,11 @@ namespace WELTEVIA.APP.Activity
                     ForciblyClosed();
 
                 });
-                thLogin.Start();
+                thLogout.Start();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
 
@@ -512,9 +512,9 @@ namespace WELTEVIA.APP.Activity
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
 
@@ -527,9 +527,9 @@ namespace WELTEVIA.APP.Activity
                 clsStatic.IsForceClose = true;
                 ForciblyClosed();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
         }
         public void ForciblyClosed()
@@ -549,9 +549,9 @@ namespace WELTEVIA.APP.Activity
                 Java.Lang.Runnable UpdateActivity = new Java.Lang.Runnable(() => { if (clsStatic.IsInternetDown) { Android.Widget.Toast.MakeText(this, "Network connection not proper...", Android.Widget.ToastLength.Long).Show(); } else { clsStatic.IsForceClose = true; } });
                 clsStatic.mHandler.Post(UpdateActivity);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                clsErrorWrite.WriteLogFiles(ex2);
+                clsErrorWrite.WriteLogFiles(ex);
             }
             // This call sits outside the try, so the session data is cleared even when a step
             // above throws.
@@ -638,8 +638,8 @@ namespace WELTEVIA.APP.Activity
         /// </summary>
         void NetPositionDownload(byte[] bReceivePacket, ConcurrentDictionary<string, clsNetPositionHolder> cDict, ushort msgCode)
         {
-            List<clsNetPosition> rxProdData = JsonClone.Deserialize<List<clsNetPosition>>(clsStructOperation.GetDynamicDataBytes(bReceivePacket));
-            foreach (var item in rxProdData)
+            List<clsNetPosition> lstNetPosition = JsonClone.Deserialize<List<clsNetPosition>>(clsStructOperation.GetDynamicDataBytes(bReceivePacket));
+            foreach (var item in lstNetPosition)
             {
                 try
                 {
@@ -812,9 +812,9 @@ namespace WELTEVIA.APP.Activity
                         }
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    clsErrorWrite.WriteLogFiles(ex2);
+                    clsErrorWrite.WriteLogFiles(ex);
                 }
                 return null;
             }
