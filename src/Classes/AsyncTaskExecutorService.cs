@@ -86,7 +86,7 @@ namespace WELTEVIA.APP.Classes
         /// <summary>
         /// The flag is ignored; this always interrupts running work through ShutdownNow.
         /// </summary>
-        public void Cancel(bool f)
+        public void Cancel(bool mayInterruptIfRunning)
         {
             Cancel();
         }

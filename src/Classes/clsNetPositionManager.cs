@@ -64,7 +64,7 @@ namespace WELTEVIA.APP.Classes
            // Value = qty*price*LotSize*unit(LotSizeUnit) / (PriceQuo*unit(PriceQuoUnit)). For
            // example, qty 2, price 50, LotSize 100 kg (1), PriceQuo 10 kg (1) gives 2*50*100/10 =
            // 1000.
-           return qty == 0 ? 0.0 : ((qty * tradePrice) * Convert.ToDouble(objLoDesc.LotSize.ToString()) * GetUnitValue(objLoDesc.LotSizeUnit)) / (Convert.ToDouble(objLoDesc.PriceQuo.ToString()) * GetUnitValue(objLoDesc.PriceQuoUnit));
+           return qty == 0 ? 0.0 : ((qty * tradePrice) * objLoDesc.LotSize * GetUnitValue(objLoDesc.LotSizeUnit)) / (objLoDesc.PriceQuo * GetUnitValue(objLoDesc.PriceQuoUnit));
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace WELTEVIA.APP.Classes
                         if (objLotDesc == null)
                             return;
 
-                        lotValue = ((marketPrice * Convert.ToDouble(objLotDesc.LotSize.ToString())) * GetUnitValue(objLotDesc.LotSizeUnit)) / (Convert.ToDouble(objLotDesc.PriceQuo.ToString()) * GetUnitValue(objLotDesc.PriceQuoUnit)) * objNet.NetQty;
+                        lotValue = ((marketPrice * objLotDesc.LotSize) * GetUnitValue(objLotDesc.LotSizeUnit)) / (objLotDesc.PriceQuo * GetUnitValue(objLotDesc.PriceQuoUnit)) * objNet.NetQty;
                     }
                     
                     objNet.MTMVPos = PriceFormat(lotValue);
@@ -139,20 +139,20 @@ namespace WELTEVIA.APP.Classes
             double mktPrice = 0.0;
             try
             {
-                double BaP = 0.0;
-                double BiP = 0.0;
+                double askPrice = 0.0;
+                double bidPrice = 0.0;
 
-                clsLiveRateOperation.GetLivePriceBySymbol(sSymbol,out BiP,out BaP);
+                clsLiveRateOperation.GetLivePriceBySymbol(sSymbol,out bidPrice,out askPrice);
 
                 // A short position is valued at ask, the price to buy back. A long position is
                 // valued at bid, the price to sell.
                 if (netQty < 0)
                 {
-                    mktPrice = BaP;
+                    mktPrice = askPrice;
                 }
                 else
                 {
-                    mktPrice = BiP;
+                    mktPrice = bidPrice;
                 }
             }
             catch (Exception ex)

@@ -11,7 +11,7 @@ namespace WELTEVIA.APP.Classes
         {
             try
             {
-                double OM_MTM_Limit = 0;
+                double marginLimit = 0;
                 // Totals are taken over a concurrent snapshot, and can mix values from updates
                 // that are still in progress.
                 double total_MTMPAndL = clsStatic.cDictNetPositionAll.Values.Select(c => c.MTMPAndL).Sum();
@@ -20,9 +20,9 @@ namespace WELTEVIA.APP.Classes
 
                 // Margin limit = balance + MTM P&L - brokerage. For example, 10000 + (500 - 50) =
                 // 10450.
-                OM_MTM_Limit = clsStatic.lstSurveillance[0].CurrentBalance + (total_MTMPAndL - total_Brokerage);
+                marginLimit = clsStatic.lstSurveillance[0].CurrentBalance + (total_MTMPAndL - total_Brokerage);
                 
-                clsStatic.lstSurveillance[0].MarginLimit = clsNetPositionManager.PriceFormat(OM_MTM_Limit);
+                clsStatic.lstSurveillance[0].MarginLimit = clsNetPositionManager.PriceFormat(marginLimit);
                 clsStatic.lstSurveillance[0].MTMPAndL = clsNetPositionManager.PriceFormat(total_MTMPAndL);
                 // fMTMLimit is a percentage of the margin limit. For example, 10450 * 20 / 100 =
                 // 2090.

@@ -34,10 +34,10 @@ namespace WELTEVIA.APP.Classes
 
 
 
-        #region Reconnection_Async_Task
+        #region Registration_Async_Task
 
 
-        private static RegistrationTask tskReconnection;
+        private static RegistrationTask tskRegistration;
 
         static ConcurrentQueue<string> cqReg = new ConcurrentQueue<string>();
         /**
@@ -149,22 +149,22 @@ namespace WELTEVIA.APP.Classes
 
             // A new task starts only when none is running. A running task may dequeue the new
             // item, so the send is not lost.
-            if (tskReconnection == null || tskReconnection.IsCompleted)
+            if (tskRegistration == null || tskRegistration.IsCompleted)
             {
-                tskReconnection = new RegistrationTask();
-                tskReconnection.ExecuteOnExecutor();
+                tskRegistration = new RegistrationTask();
+                tskRegistration.ExecuteOnExecutor();
             }
         }
         public static void ClearAll()
         {
             // Cancels the task before clearing, so a background run does not re-send a
             // half-cleared list.
-            if(tskReconnection!=null)
-            tskReconnection.Cancel(true);
+            if(tskRegistration!=null)
+            tskRegistration.Cancel(true);
             cqReg.Clear();
             sListRegisteredSymbols.Clear();
             sArrayListRunningSymbols.Clear();
-            tskReconnection = null;
+            tskRegistration = null;
         }
 
         #endregion

@@ -10,7 +10,7 @@ namespace WELTEVIA.APP.DataHolder
     {
         private uint _symId;
         private string _sym;
-        private string _name;
+        private string _desc;
         private bool _ro;
         private short _vd;
         private string _ed;
@@ -66,13 +66,13 @@ namespace WELTEVIA.APP.DataHolder
 		{
 			get
 			{
-				return _name;
+				return _desc;
 			}
 			set
 			{
-				if (_name != value)
+				if (_desc != value)
 				{
-					_name = value;
+					_desc = value;
 				} 
 			}
 		}

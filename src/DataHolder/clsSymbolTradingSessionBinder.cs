@@ -11,7 +11,7 @@ namespace WELTEVIA.APP.DataHolder
         #region Variables 
 
         private string _day;
-        private string _ro;
+        private string _value;
 
         #endregion
 
@@ -30,17 +30,17 @@ namespace WELTEVIA.APP.DataHolder
             }
         }
         /// <summary>
-        /// Backed by _ro; the name "Value" sent with the event must stay in step with this
+        /// Backed by _value; the name "Value" sent with the event must stay in step with this
         /// property's name.
         /// </summary>
         public string Value
         {
-            get { return _ro; }
+            get { return _value; }
             set
             {
-                if (_ro != value)
+                if (_value != value)
                 {
-                    _ro = value;
+                    _value = value;
                     onPropertyChanged(this, "Value");
                 }
             }

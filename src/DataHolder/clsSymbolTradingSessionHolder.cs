@@ -13,7 +13,7 @@ namespace WELTEVIA.APP.DataHolder
 
         private string _sym;
         private short _day;
-        private bool _ro;
+        private bool _isStarted;
         private DateTime _st, _et;
 
         #endregion
@@ -46,12 +46,12 @@ namespace WELTEVIA.APP.DataHolder
         }
         public bool IsStarted
         {
-            get { return _ro; }
+            get { return _isStarted; }
             set
             {
-                if (_ro != value)
+                if (_isStarted != value)
                 {
-                    _ro = value;
+                    _isStarted = value;
                     onPropertyChanged(this, "IsStarted");
                 }
             }

@@ -15,25 +15,25 @@ namespace WELTEVIA.APP.DataOperation
         /// </summary>
         public static void GetBrokerageDisplay(DataHolder.clsSpotSymbolHolder objSymbol, out double buyBrokarage, out double sellBrokarage, out string strBorkType)
         {
-            char bDisplay = objSymbol.EffectiveBrokerage;
+            char cEffectiveBrokerage = objSymbol.EffectiveBrokerage;
             double _value = 0;
             sellBrokarage = buyBrokarage = 0;
             strBorkType = "";
-            if (((bDisplay == 'L' && objSymbol.BrokerageTypeOfClient == 'D') ||
+            if (((cEffectiveBrokerage == 'L' && objSymbol.BrokerageTypeOfClient == 'D') ||
                    (objSymbol.BrokerageTypeOfClient == 'L')))
             {
-                var _objLotBuy = (from c in clsStatic.lstBrokerage
+                var _objBrokerageRows = (from c in clsStatic.lstBrokerage
                                   where (c.Symbol == objSymbol.Symbol) && c.TradeType == 'B'
                                    && (c.BrokerageType == 'L') && c.StartDate.Date <= MySystemTime.DateTime.Date
                                   orderby c.StartDate descending
                                   select c);
-                if (_objLotBuy.Count() > 0)
+                if (_objBrokerageRows.Count() > 0)
                 {
-                    foreach (var _symObj in _objLotBuy)
+                    foreach (var _objBrokerage in _objBrokerageRows)
                     {
                         // The query is ordered by StartDate descending, so breaking after the
                         // first row keeps only the latest applicable rate.
-                        buyBrokarage = _value = Convert.ToDouble((objSymbol.BrokerageValueOfClient).ToString()) + _symObj.Amount;
+                        buyBrokarage = _value = objSymbol.BrokerageValueOfClient + _objBrokerage.Amount;
                         strBorkType = "Lot";
                         break;
                     }
@@ -43,16 +43,16 @@ namespace WELTEVIA.APP.DataOperation
                     strBorkType = "Default";
                     _value = 0;
                 }
-                _objLotBuy = (from c in clsStatic.lstBrokerage
+                _objBrokerageRows = (from c in clsStatic.lstBrokerage
                               where (c.Symbol == objSymbol.Symbol) && (c.TradeType == 'S')
                                && (c.BrokerageType == 'L') && c.StartDate.Date <= MySystemTime.DateTime.Date
                               orderby c.StartDate descending
                               select c);
-                if (_objLotBuy.Count() > 0)
+                if (_objBrokerageRows.Count() > 0)
                 {
-                    foreach (var _symObj in _objLotBuy)
+                    foreach (var _objBrokerage in _objBrokerageRows)
                     {
-                        _value = Convert.ToDouble((objSymbol.BrokerageValueOfClient).ToString()) + _symObj.Amount;
+                        _value = objSymbol.BrokerageValueOfClient + _objBrokerage.Amount;
                         sellBrokarage = _value;
                         strBorkType = "Lot";
                         break;
@@ -66,21 +66,21 @@ namespace WELTEVIA.APP.DataOperation
                     _value = 0;
                 }
             }
-            else if (((bDisplay == 'P' && objSymbol.BrokerageTypeOfClient == 'D') ||
+            else if (((cEffectiveBrokerage == 'P' && objSymbol.BrokerageTypeOfClient == 'D') ||
                    (objSymbol.BrokerageTypeOfClient == 'P')))
             {
                 // Percent rows are not filtered by trade type, so the newest percent row for
                 // either side sets one value for both buy and sell.
-                var _objLotBuy = (from c in clsStatic.lstBrokerage
+                var _objBrokerageRows = (from c in clsStatic.lstBrokerage
                                   where (c.Symbol == objSymbol.Symbol)
                                    && (c.BrokerageType == 'P') && c.StartDate.Date <= MySystemTime.DateTime.Date
                                   orderby c.StartDate descending
                                   select c);
-                if (_objLotBuy.Count() > 0)
+                if (_objBrokerageRows.Count() > 0)
                 {
-                    foreach (var _symObj in _objLotBuy)
+                    foreach (var _objBrokerage in _objBrokerageRows)
                     {
-                        _value = _symObj.Amount + objSymbol.BrokerageValueOfClient;
+                        _value = _objBrokerage.Amount + objSymbol.BrokerageValueOfClient;
                         strBorkType = "Percent";
                         break;
                     }
