@@ -13,7 +13,7 @@ using WELTEVIA.APP.ViewHolder.MoveSymbolHolders;
 using WELTEVIACommonLIB.DataHolder;
 using Google.Android.Material.Dialog;
 using Java.Lang;
-using Console = Android.Util.Log;
+using Android.Util;
 using AndroidX.AppCompat.Widget;
 using Android.Text;
 using System.IO;
@@ -34,13 +34,13 @@ namespace WELTEVIA.APP.Activity
         {
             base.OnCreate(savedInstanceState);
             HasOptionsMenu = true;
-            Console.Info("WELTEVIA", "in OnCreate market frag");
+            Log.Info("WELTEVIA", "in OnCreate market frag");
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Android.OS.Bundle savedInstanceState)
         {
             View vew = inflater.Inflate(Resource.Layout.marketwatchfragtool, container, false);
-            Console.Info("WELTEVIA", "in OnCreateView market frag");
+            Log.Info("WELTEVIA", "in OnCreateView market frag");
             return vew;
         }
 
@@ -50,7 +50,7 @@ namespace WELTEVIA.APP.Activity
 
             try
             {
-                Console.Info("WELTEVIA", "in OnActivityCreated market frag  1");
+                Log.Info("WELTEVIA", "in OnActivityCreated market frag  1");
                 // A restored view is built like a new one: the saved adapter carries no rows and
                 // the symbol lists belong to this fragment, so the workspace is loaded again and
                 // the menu provider, tied to this view, is added again.
@@ -92,7 +92,7 @@ namespace WELTEVIA.APP.Activity
             clsEventObjects.objEvent.OnEnableApplication -= ObjEvents_OnEnableApplication;
 
             objListAdaptor.CancelTask();
-            Console.Info("WELTEVIA", "***OnPause Market Fragment");
+            Log.Info("WELTEVIA", "***OnPause Market Fragment");
             base.OnPause();
         }
 
@@ -106,19 +106,19 @@ namespace WELTEVIA.APP.Activity
             // were ignored.
             clsEventObjects.objEvent.RaiseReadPoint(0);
 
-            Console.Info("WELTEVIA", "***OnResume  Market Fragment");
+            Log.Info("WELTEVIA", "***OnResume  Market Fragment");
             base.OnResume();
         }
 
         public override void OnStart()
         {
-            Console.Info("WELTEVIA", "***OnStart  Market Fragment");
+            Log.Info("WELTEVIA", "***OnStart  Market Fragment");
             base.OnStart();
         }
 
         public override void OnStop()
         {
-            Console.Info("WELTEVIA", "***OnStop  Market Fragment");
+            Log.Info("WELTEVIA", "***OnStop  Market Fragment");
             base.OnStop();
         }
 
@@ -126,7 +126,7 @@ namespace WELTEVIA.APP.Activity
         {
             lstMarketWatchSymbol?.Clear();
             objListAdaptor = null;
-            Console.Info("WELTEVIA", "***OnDestroy  Market Fragment");
+            Log.Info("WELTEVIA", "***OnDestroy  Market Fragment");
             base.OnDestroy();
         }
         void AndroidX.Core.View.IMenuProvider.OnCreateMenu(IMenu menu, MenuInflater menuInflater)
@@ -138,9 +138,9 @@ namespace WELTEVIA.APP.Activity
             swTradingSwitch.CheckedChange += ActionView_CheckedChange;
         }
 
-        bool AndroidX.Core.View.IMenuProvider.OnMenuItemSelected(IMenuItem menu)
+        bool AndroidX.Core.View.IMenuProvider.OnMenuItemSelected(IMenuItem item)
         {
-            OnOptionsItemSelected1(menu);
+            OnOptionsItemSelected1(item);
             return true;
         }
 
@@ -251,7 +251,7 @@ namespace WELTEVIA.APP.Activity
                 List<clsLiveRateHolder> lstSymbolValues = new List<clsLiveRateHolder>();
                 lstMarketWatchSymbol = new List<string>();
                 XmlNodeList symbols = itemsXmlDoc.GetElementsByTagName("Symbol");
-                Console.Info("WELTEVIA", symbols.Count.ToString());
+                Log.Info("WELTEVIA", symbols.Count.ToString());
                 for (var i = 0; i < symbols.Count; i++)
                 {
                     // A Symbol element without a Name attribute throws here. The catch below then
@@ -405,13 +405,13 @@ namespace WELTEVIA.APP.Activity
             try
             {
                 var dg = (IDialogInterface)sender;
-                var item = ((AndroidX.AppCompat.App.AlertDialog)dg).ListView;
+                var listView = ((AndroidX.AppCompat.App.AlertDialog)dg).ListView;
                 // Registration is first called with false on the current list and then with true
                 // on the edited list. This pair of calls brackets the add and remove edits below.
                 clsSymbolRegistration.CheckAndUpdateRegistration(lstMarketWatchSymbol, false);
-                // item.Count is the dialog's list length, which equals symbolList.Length. Indexes
-                // i therefore line up with checkedSymbol and symbolList.
-                for (int i = 0; i < item.Count; i++)
+                // listView.Count is the dialog's list length, which equals symbolList.Length.
+                // Indexes i therefore line up with checkedSymbol and symbolList.
+                for (int i = 0; i < listView.Count; i++)
                 {
                     // Both lists are changed at the same index, which keeps the row at position n
                     // matched to the symbol at position n.
@@ -469,18 +469,18 @@ namespace WELTEVIA.APP.Activity
                 // dialog adapter, and the watch list is untouched until the OK button is pressed.
                 view.FindViewById<Button>(Resource.Id.btnMoveUp).Click += (sender, ev) =>
                 {
-                    string sSymbol1 = objMoveSymbolAdapter.GetCheckedSymbol();
-                    if (sSymbol1 != "")
+                    string sCheckedSymbol = objMoveSymbolAdapter.GetCheckedSymbol();
+                    if (sCheckedSymbol != "")
                     {
-                        int index = Array.IndexOf(symArrr, sSymbol1);
+                        int index = Array.IndexOf(symArrr, sCheckedSymbol);
                         // The first symbol cannot move up, and a missing symbol returns -1, so
                         // only index greater than 0 swaps.
                         if (index > 0)
                         {
-                            string sSymbol2 = symArrr[index - 1];
-                            symArrr[index] = sSymbol2;
-                            symArrr[index - 1] = sSymbol1;
-                            objMoveSymbolAdapter.MoveUp(sSymbol1, sSymbol2, index);
+                            string sTempSymbol = symArrr[index - 1];
+                            symArrr[index] = sTempSymbol;
+                            symArrr[index - 1] = sCheckedSymbol;
+                            objMoveSymbolAdapter.MoveUp(sCheckedSymbol, sTempSymbol, index);
                         }
                     }
                 };
@@ -513,18 +513,18 @@ namespace WELTEVIA.APP.Activity
 
                 view.FindViewById<Button>(Resource.Id.btnMoveDown).Click += (sender, ev) =>
                 {
-                    string sSymbol1 = objMoveSymbolAdapter.GetCheckedSymbol();
-                    if (sSymbol1 != "")
+                    string sCheckedSymbol = objMoveSymbolAdapter.GetCheckedSymbol();
+                    if (sCheckedSymbol != "")
                     {
-                        int index = Array.IndexOf(symArrr, sSymbol1);
+                        int index = Array.IndexOf(symArrr, sCheckedSymbol);
                         // The last symbol cannot move down. Array.IndexOf returns -1 for a missing
                         // symbol, and -1 still passes this check.
                         if (index < symArrr.Length - 1)
                         {
-                            string sSymbol2 = symArrr[index + 1];
-                            symArrr[index] = sSymbol2;
-                            symArrr[index + 1] = sSymbol1;
-                            objMoveSymbolAdapter.MoveDown(sSymbol1, sSymbol2, index);
+                            string sTempSymbol = symArrr[index + 1];
+                            symArrr[index] = sTempSymbol;
+                            symArrr[index + 1] = sCheckedSymbol;
+                            objMoveSymbolAdapter.MoveDown(sCheckedSymbol, sTempSymbol, index);
                         }
                     }
                 };

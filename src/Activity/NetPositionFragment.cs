@@ -78,9 +78,9 @@ namespace WELTEVIA.APP.Activity
                 lstViewRows = view.FindViewById<ListView>(Resource.Id.lstViewRows);
                 objGridRowAdapter = new NetPositionAdapter(this, lstGridRowValues);
 
-                // isLoading is true so the early return in FilterOrder is skipped and the first
+                // isLoading is true so the early return in FilterPosition is skipped and the first
                 // fill always runs, even though ViewTodayOnly already matches.
-                FilterOrder(ViewTodayOnly,true);
+                FilterPosition(ViewTodayOnly,true);
 
                 RegisterForContextMenu(lstViewRows);
                 lstViewRows.Adapter = objGridRowAdapter;
@@ -179,16 +179,16 @@ namespace WELTEVIA.APP.Activity
         }
 
         /// <summary>
-        /// ch is the requested today-only state. When it equals the current state and the call is
-        /// not a load or refresh, nothing is rebuilt.
+        /// isTodayOnly is the requested today-only state. When it equals the current state and the
+        /// call is not a load or refresh, nothing is rebuilt.
         /// </summary>
-        private void FilterOrder(bool ch,bool isLoading)
+        private void FilterPosition(bool isTodayOnly,bool isLoading)
         {
-            if (ViewTodayOnly == ch  && !isLoading)
+            if (ViewTodayOnly == isTodayOnly  && !isLoading)
             {
                 return;
             }
-            ViewTodayOnly = ch;
+            ViewTodayOnly = isTodayOnly;
             // The rebuild is posted to clsStatic.mHandler, so it runs after this call returns.
             // ViewTodayOnly is already set when the posted code reads it.
             clsStatic.mHandler.Post(new Java.Lang.Runnable(() =>
@@ -274,13 +274,13 @@ namespace WELTEVIA.APP.Activity
                 case Resource.Id.mnu_refresh:
                     // Refresh passes isLoading as true, so the list is rebuilt with the same view
                     // mode.
-                    FilterOrder(ViewTodayOnly,true);
+                    FilterPosition(ViewTodayOnly,true);
                     break;
                 case Resource.Id.mnu_todays:
-                    FilterOrder(true,false);
+                    FilterPosition(true,false);
                     break;
                 case Resource.Id.mnu_alldays:
-                    FilterOrder(false,false);
+                    FilterPosition(false,false);
                     break;
                 case Resource.Id.mnu_save:
                     SaveNetPosition();
@@ -390,51 +390,51 @@ namespace WELTEVIA.APP.Activity
         #endregion
 
         #region Show and Hide Column Dialog
-        private string[]? symbolList;
-        private bool[]? checkedSymbol;
+        private string[]? columnList;
+        private bool[]? checkedColumn;
         private void ShowAddRemoveColumnDialog()
         {
             try
             {
                 // The two arrays line up by position, ordered by column Index. The multi-choice
-                // callback writes into checkedSymbol by that same position.
-                symbolList = new string[cDictColumnIndex.Count];
-                checkedSymbol = new bool[symbolList.Length];
+                // callback writes into checkedColumn by that same position.
+                columnList = new string[cDictColumnIndex.Count];
+                checkedColumn = new bool[columnList.Length];
                 int i = 0;
                 foreach (var item in cDictColumnIndex.Values.OrderBy(c => c.Index))
                 {
-                    checkedSymbol[i] = item.Visible;
-                    symbolList[i] = item.Name;
+                    checkedColumn[i] = item.Visible;
+                    columnList[i] = item.Name;
                     i++;
                 }
-                MaterialAlertDialogBuilder stackDialog = new MaterialAlertDialogBuilder(clsStatic.contextMDIActivity, Resource.Style.Theme_App_Dialog_Alert);
-                stackDialog.SetTitle("Select Column");
-                stackDialog.SetMultiChoiceItems(symbolList, checkedSymbol, OnSymbolCheckedClick);
-                stackDialog.SetPositiveButton("OK", OnColumnSelectedClick);
-                stackDialog.Show();
+                MaterialAlertDialogBuilder builder = new MaterialAlertDialogBuilder(clsStatic.contextMDIActivity, Resource.Style.Theme_App_Dialog_Alert);
+                builder.SetTitle("Select Column");
+                builder.SetMultiChoiceItems(columnList, checkedColumn, OnColumnCheckedClick);
+                builder.SetPositiveButton("OK", OnColumnSelectedClick);
+                builder.Show();
             }
             catch (Exception ex)
             {
                 WELTEVIAGlobalObject.clsErrorWrite.WriteLogFiles(ex);
             }
         }
-        private void OnSymbolCheckedClick(object? sender, DialogMultiChoiceClickEventArgs e)
+        private void OnColumnCheckedClick(object? sender, DialogMultiChoiceClickEventArgs e)
         {
-            checkedSymbol[e.Which] = e.IsChecked;
+            checkedColumn[e.Which] = e.IsChecked;
         }
         private void OnColumnSelectedClick(object? sender, DialogClickEventArgs e)
         {
             try
             {
-                IDialogInterface stackDialog = ((IDialogInterface)sender);
-                ListView lstSymbol = ((AlertDialog)stackDialog).ListView;
-                // lstSymbol.Count equals symbolList.Length, because the dialog list was built from
-                // symbolList.
-                for (int i = 0; i < lstSymbol.Count; i++)
+                IDialogInterface dialog = ((IDialogInterface)sender);
+                ListView lstColumn = ((AlertDialog)dialog).ListView;
+                // lstColumn.Count equals columnList.Length, because the dialog list was built from
+                // columnList.
+                for (int i = 0; i < lstColumn.Count; i++)
                 {
-                    if (cDictColumnIndex.TryGetValue(symbolList[i], out var objCol))
+                    if (cDictColumnIndex.TryGetValue(columnList[i], out var objCol))
                     {
-                        objCol.Visible = checkedSymbol[i];
+                        objCol.Visible = checkedColumn[i];
                         cDictColumnIndex.AddOrUpdate(objCol.Name, objCol, (key, val) => { val.Visible = objCol.Visible; return val; });
                     }
                 }
@@ -450,7 +450,7 @@ namespace WELTEVIA.APP.Activity
                 }
                 NotifyHeaderChanged();
                 NotifyGridRowChanged();
-                stackDialog.Dismiss();
+                dialog.Dismiss();
             }
             catch (Exception ex)
             {

@@ -277,10 +277,10 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                AlertDialog objDialog1 = clsCommon.GetAppCompactMessageBox(Context, "Order Cancellation", "Do you want to cancel order no. '" + iEditOrderNo.ToString() + "'?");
-                objDialog1.SetCanceledOnTouchOutside(true);
-                objDialog1.SetCancelable(true);
-                objDialog1.SetButton((int)DialogButtonType.Positive, "Yes", (s, e) =>
+                AlertDialog objDialog = clsCommon.GetAppCompactMessageBox(Context, "Order Cancellation", "Do you want to cancel order no. '" + iEditOrderNo.ToString() + "'?");
+                objDialog.SetCanceledOnTouchOutside(true);
+                objDialog.SetCancelable(true);
+                objDialog.SetButton((int)DialogButtonType.Positive, "Yes", (s, e) =>
                 {
                     try
                     {
@@ -303,11 +303,11 @@ namespace WELTEVIA.APP.Activity
                         clsErrorWrite.WriteLogFiles(ex);
                     }
                 });
-                objDialog1.SetButton((int)DialogButtonType.Negative, "No", (s, e) =>
+                objDialog.SetButton((int)DialogButtonType.Negative, "No", (s, e) =>
                 {
-                    objDialog1.Cancel();
+                    objDialog.Cancel();
                 });
-                objDialog1.Show();
+                objDialog.Show();
             }
             catch (Exception ex)
             {
@@ -318,10 +318,10 @@ namespace WELTEVIA.APP.Activity
         {
             try
             {
-                AlertDialog objDialog1 = clsCommon.GetAppCompactMessageBox(Context, "Order Cancellation", "Do you want to cancel all pending order(s)?");
-                objDialog1.SetCanceledOnTouchOutside(true);
-                objDialog1.SetCancelable(true);
-                objDialog1.SetButton((int)DialogButtonType.Positive, "Yes", (s, e) =>
+                AlertDialog objDialog = clsCommon.GetAppCompactMessageBox(Context, "Order Cancellation", "Do you want to cancel all pending order(s)?");
+                objDialog.SetCanceledOnTouchOutside(true);
+                objDialog.SetCancelable(true);
+                objDialog.SetButton((int)DialogButtonType.Positive, "Yes", (s, e) =>
                 {
                     try
                     {
@@ -336,11 +336,11 @@ namespace WELTEVIA.APP.Activity
                         clsErrorWrite.WriteLogFiles(ex);
                     }
                 });
-                objDialog1.SetButton((int)DialogButtonType.Negative, "No", (s, e) =>
+                objDialog.SetButton((int)DialogButtonType.Negative, "No", (s, e) =>
                 {
-                    objDialog1.Cancel();
+                    objDialog.Cancel();
                 });
-                objDialog1.Show();
+                objDialog.Show();
             }
             catch (Exception ex)
             {
@@ -440,27 +440,27 @@ namespace WELTEVIA.APP.Activity
             }
             return true;
         }
-        string[] symbolList;
-        bool[] checkedSymbol;
+        string[] columnList;
+        bool[] checkedColumn;
         private void ShowAddRemoveColumnDialog()
         {
             try
             {
-                symbolList = new string[cDictColumnIndex.Count];
-                checkedSymbol = new bool[symbolList.Length];
+                columnList = new string[cDictColumnIndex.Count];
+                checkedColumn = new bool[columnList.Length];
 
                 int iCnt = 0;
 
                 foreach (clsGridClumnHolder objItem in cDictColumnIndex.Values.OrderBy(c => c.Index))
                 {
-                    checkedSymbol[iCnt] = objItem.Visible;
-                    symbolList[iCnt] = objItem.Name;
+                    checkedColumn[iCnt] = objItem.Visible;
+                    columnList[iCnt] = objItem.Name;
                     iCnt++;
                 }
 
                 MaterialAlertDialogBuilder builder = new MaterialAlertDialogBuilder(clsStatic.contextMDIActivity, Resource.Style.ThemeOverlay_App_MaterialAlertDialog);
                 builder.SetTitle("Select Column");
-                builder.SetMultiChoiceItems(symbolList, checkedSymbol, OnSymbolCheckedClick);
+                builder.SetMultiChoiceItems(columnList, checkedColumn, OnColumnCheckedClick);
                 builder.SetPositiveButton("OK", OnColumnSelectedClick);
                 builder.Show();
             }
@@ -469,9 +469,9 @@ namespace WELTEVIA.APP.Activity
                 clsErrorWrite.WriteLogFiles(ex);
             }
         }
-        private void OnSymbolCheckedClick(object sender, DialogMultiChoiceClickEventArgs e)
+        private void OnColumnCheckedClick(object sender, DialogMultiChoiceClickEventArgs e)
         {
-            checkedSymbol[e.Which] = e.IsChecked;
+            checkedColumn[e.Which] = e.IsChecked;
         }
         private void OnColumnSelectedClick(object sender, DialogClickEventArgs e)
         {
@@ -481,9 +481,9 @@ namespace WELTEVIA.APP.Activity
             {
                 for (int i = 0; i < lstView.Count; i++)
                 {
-                    if (cDictColumnIndex.TryGetValue(symbolList[i], out clsGridClumnHolder objCol))
+                    if (cDictColumnIndex.TryGetValue(columnList[i], out clsGridClumnHolder objCol))
                     {
-                        objCol.Visible = checkedSymbol[i];
+                        objCol.Visible = checkedColumn[i];
                         cDictColumnIndex.AddOrUpdate(objCol.Name, objCol, (key, val) => { val.Visible = objCol.Visible; return val; });
                     }
                 }
