@@ -281,10 +281,10 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
         /// Only symbol, time, value date and day change are recoloured: above 0 is green, below 0
         /// orange-red, and exactly 0 light gray.
         /// </summary>
-        private void SetRowTextColor(MarketWatchViewHolder viewHolder, double iNewVal)
+        private void SetRowTextColor(MarketWatchViewHolder viewHolder, double dNewVal)
         {
             // Row color when DaychgPrice change..
-            if (iNewVal > 0)
+            if (dNewVal > 0)
             {
                 viewHolder.txtSymbol.SetTextColor(Color.LimeGreen);
                 viewHolder.txtTime.SetTextColor(Color.LimeGreen);
@@ -292,7 +292,7 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
                 viewHolder.txtDayChg.SetTextColor(Color.LimeGreen);
 
             }
-            else if (iNewVal < 0)
+            else if (dNewVal < 0)
             {
                 viewHolder.txtSymbol.SetTextColor(Color.OrangeRed);
                 viewHolder.txtTime.SetTextColor(Color.OrangeRed);
@@ -443,12 +443,12 @@ namespace WELTEVIA.APP.ViewHolder.MarketWatchHolders
             }
         }
 
-        private void SetTextToUpdaterFields(AppCompatButton btn, TextView tv, int fieldType, int rowIndex, string sNewVal, string prevVal1, bool isUpdater, double dayChg, int rowBackColor)
+        private void SetTextToUpdaterFields(AppCompatButton btn, TextView tv, int fieldType, int rowIndex, string sNewVal, string sPrevVal, bool isUpdater, double dayChg, int rowBackColor)
         {
             // Parsed outside the try, so a price that is not a number throws to the caller before
             // lstLiveRate is updated.
             var dblValNew = Convert.ToDouble(sNewVal);
-            var prevVal = Convert.ToDouble(prevVal1);
+            var prevVal = Convert.ToDouble(sPrevVal);
 
             try
             {

@@ -46,13 +46,13 @@ namespace WELTEVIA.APP.ViewHolder.MoveSymbolHolders
 				holder = new MoveSymbolViewHolder(convertView, position);
 				// The click handlers are set only when a row is first inflated. They read the
 				// position the row is bound to now, which a recycled row updates below.
-				convertView.Click += (sender, CheckedEventArgs) =>
+				convertView.Click += (sender, e) =>
 				{
 					UpdateView(holder.iPostion);
 				};
 
 
-                holder.rdoMoveSymbol.Click += (sender, CheckedEventArgs) =>
+                holder.rdoMoveSymbol.Click += (sender, e) =>
                 {
                     UpdateView(holder.iPostion);
                 };

@@ -18,7 +18,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
     /// </summary>
     public class NetPositionAdapter : BaseAdapter<clsNetPositionHolder>
     {
-        List<clsNetPositionHolder> lstTrades;
+        List<clsNetPositionHolder> lstNetPositions;
         LayoutInflater l_Inflater;
         Context contex;
         NetPositionFragment frgNetPosition;
@@ -43,7 +43,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
         /// <param name="results"></param>
         public NetPositionAdapter(NetPositionFragment cont, List<clsNetPositionHolder> results)
         {
-            lstTrades = results;
+            lstNetPositions = results;
             contex = cont.Activity.BaseContext;
             frgNetPosition = cont;
             l_Inflater = LayoutInflater.From(contex);
@@ -72,7 +72,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
             }
 
             // With an empty list, the row is returned as inflated, with no data bound.
-            if (lstTrades.Count == 0)
+            if (lstNetPositions.Count == 0)
             {
                 return convertView;
             }
@@ -109,12 +109,12 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
 
             // Every public property of the row object is passed by name, with its text, to the
             // fragment. A property whose getter throws is skipped, and the rest still bind.
-            foreach (PropertyInfo prop in lstTrades[position].GetType().GetProperties())
+            foreach (PropertyInfo prop in lstNetPositions[position].GetType().GetProperties())
             {
                 string propText = "";
                 try
                 {
-                    propText = Convert.ToString(prop.GetValue(lstTrades[position]));
+                    propText = Convert.ToString(prop.GetValue(lstNetPositions[position]));
                 }
                 catch (Exception)
                 {
@@ -144,11 +144,11 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
             get
             {
                 // Returns null when no list is set or the position is past the end.
-                if (lstTrades == null || position >= lstTrades.Count)
+                if (lstNetPositions == null || position >= lstNetPositions.Count)
                 {
                     return null;
                 }
-                return lstTrades[position];
+                return lstNetPositions[position];
             }
         }
 
@@ -159,7 +159,7 @@ namespace WELTEVIA.APP.ViewHolder.NetPositionHolders
         {
             get
             {
-                return lstTrades.Count;
+                return lstNetPositions.Count;
             }
         }
 

@@ -28,7 +28,7 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
     public class NewsAdapter : BaseAdapter<clsNewsBind>
     {
 
-        List<clsNewsBind> lstTrades;
+        List<clsNewsBind> lstNews;
         LayoutInflater l_Inflater;
         Android.Content.Context contex;
         NewsActivity frgNews;
@@ -39,7 +39,7 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
         PaintTask objPaintTask;
         public NewsAdapter(NewsActivity cont, List<clsNewsBind> results)
         {
-            lstTrades = results;
+            lstNews = results;
             contex = cont.BaseContext;
             frgNews = cont;
             l_Inflater = LayoutInflater.From(contex);
@@ -60,7 +60,7 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
             }
             // With no rows, the inflated row is returned blank, since the indexing below would
             // throw.
-            if (lstTrades.Count == 0)
+            if (lstNews.Count == 0)
             {
                 return convertView;
             }
@@ -93,12 +93,12 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
             clsCommon.SetNewsGridLine(r_viewHolder, frgNews.GridLineDirection, false, frgNews.GridLineColor);
             // Each public property is written to the cell the activity picks by name. A getter
             // that throws leaves that cell's old text.
-            foreach (var prop in lstTrades[position].GetType().GetProperties())
+            foreach (var prop in lstNews[position].GetType().GetProperties())
             {
                 string value = "";
                 try
                 {
-                    value = Convert.ToString(prop.GetValue(lstTrades[position]));
+                    value = Convert.ToString(prop.GetValue(lstNews[position]));
                 }
                 catch (Exception ex)
                 {
@@ -129,17 +129,17 @@ namespace WELTEVIA.APP.ViewHolder.NewsHolders
         {
             get
             {
-                if (lstTrades == null || position >= lstTrades.Count)
+                if (lstNews == null || position >= lstNews.Count)
                 {
                     return null;
                 }
-                return lstTrades[position];
+                return lstNews[position];
             }
         }
 
         public override int Count
         {
-            get { return lstTrades.Count; }
+            get { return lstNews.Count; }
         }
 
         public override long GetItemId(int position)

@@ -40,7 +40,7 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
     /// </summary>
     class SurveillanceAdapter : BaseAdapter<clsSurveillanceHolder>
     {
-        List<clsSurveillanceHolder> lstTrades;
+        List<clsSurveillanceHolder> lstSurveillance;
         LayoutInflater l_Inflater;
         Android.Content.Context contex;
         SurveillanceFragment frgSurveillance;
@@ -62,7 +62,7 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
         PaintTask objPaintTask;
         public SurveillanceAdapter( SurveillanceFragment cont, List<clsSurveillanceHolder> results)
         {
-            lstTrades = results;
+            lstSurveillance = results;
             contex = cont.Activity.BaseContext;
             frgSurveillance = cont;
             l_Inflater = LayoutInflater.From(contex);
@@ -83,7 +83,7 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
             }
             // With no rows, the inflated row is returned blank, since the indexing below would
             // throw.
-            if (lstTrades.Count == 0)
+            if (lstSurveillance.Count == 0)
             {
                 return convertView;
             }
@@ -117,12 +117,12 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
             clsCommon.SetSurveillanceGridLine(r_viewHolder, frgSurveillance.GridLineDirection, false, frgSurveillance.GridLineColor);
             // Every public property of the row object is written to the cell the fragment picks by
             // property name.
-            foreach (var prop in lstTrades[position].GetType().GetProperties())
+            foreach (var prop in lstSurveillance[position].GetType().GetProperties())
             {
                 string value = "";
                 try
                 {
-                    value = Convert.ToString(prop.GetValue(lstTrades[position]));
+                    value = Convert.ToString(prop.GetValue(lstSurveillance[position]));
                 }
                 catch (Exception)
                 {
@@ -155,17 +155,17 @@ namespace WELTEVIA.APP.ViewHolder.SurveillanceHolders
             get
             {
                 // A missing list or a position past the end yields null instead of throwing.
-                if (lstTrades == null || position >= lstTrades.Count)
+                if (lstSurveillance == null || position >= lstSurveillance.Count)
                 {
                     return null;
                 }
-                return lstTrades[position];
+                return lstSurveillance[position];
             }
         }
 
         public override int Count
         {
-            get { return lstTrades.Count; }
+            get { return lstSurveillance.Count; }
         }
 
         public override long GetItemId(int position)
