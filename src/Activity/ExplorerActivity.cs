@@ -182,8 +182,8 @@ namespace WELTEVIA.APP.Activity
                     try
                     {
                         DirectoryInfo dirInfo = new DirectoryInfo(dir);
-                        // Only immediate subfolders are counted, not subDirs. A folder holding 3
-                        // folders and 10 subDirs shows "3 items".
+                        // Only immediate subfolders are counted, not files. A folder holding 3
+                        // folders and 10 files shows "3 items".
                         DirectoryInfo[] subDirs = dirInfo.GetDirectories("*.*", System.IO.SearchOption.TopDirectoryOnly);
 
                         int count = 0;
